@@ -1,0 +1,4 @@
+namespace RalreNor.AndroidHelpers.Listeners
+{
+    public delegate void PreviewFrameHandler(object sender, PreviewFrameEventArgs e);
+}

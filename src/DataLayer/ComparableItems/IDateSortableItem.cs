@@ -1,0 +1,9 @@
+using System;
+
+namespace RalreNor.DataLayer.ComparableItems
+{
+    public interface IDateSortableItem
+    {
+        DateTime Time { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace RalreNor.Screens.Components.Keyboards
+{
+    public interface ILayoutType
+    {
+        GenericKeyboard.LayoutType Type { get; set; }
+    }
+}
