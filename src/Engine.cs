@@ -5,6 +5,7 @@ using RalreNor.Screens.Small.EditableScreens;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 
+using FontHelpers = RalreNor.Helpers.FontHelpers;
 namespace RalreNor
 {
     public static class Engine

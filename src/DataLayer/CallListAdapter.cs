@@ -20,7 +20,6 @@ using RalreNor.Licence;
 
 using Contact = RalreNor.DataLayer.Contact;
 using Microsoft.Xna.Framework.Graphics;
-using Android.Database.Sqlite;
 
 #endregion
 

@@ -2,7 +2,6 @@
 
 using Android.App;
 using Android.Content;
-using Android.Net.Wifi;
 using Android.OS;
 using Android.Provider;
 using Android.Telephony;

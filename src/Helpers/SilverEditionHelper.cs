@@ -10,11 +10,8 @@ namespace RalreNor.Helpers
     using Screens;
     using Screens.Components;
     using FontHelper = Helpers.FontHelpers.FontHelper;
-    using Animator = Screens.Animator;
     using Container = Screens.Container;
-    using Engine = Screens.Engine;
-    using IsoStorage = System.IsoStorage;
-    using Operations = Screens.Operations;
+    using Engine = RalreNor.Engine;
     using Screen = Screens.Screen;
 
     public static class SilverEditionHelper

@@ -16,6 +16,7 @@ using RalreNor.Screens;
 using RalreNor.Screens.Components;
 using Timer = System.Timers.Timer;
 
+using Container = RalreNor.Screens.Container;
 namespace RalreNor.Licence
 {
     public class LicenceHelper

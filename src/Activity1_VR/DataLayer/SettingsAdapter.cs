@@ -8,7 +8,6 @@ using Android.App;
 using RalreNor.Screens.Components.Keyboards;
 using Android.Content.PM;
 using RalreNor.Screens.Components.Keyboards.Japan;
-using RalreNor.Screens.Backgrounds;
 using RalreNor.Screens.Big.MenuScreens;
 using Microsoft.Xna.Framework;
 using RalreNor.Helpers.FontHelpers;

@@ -10,7 +10,7 @@ using RalreNor.Helpers.FontHelpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
-using RalreNor.DataLayer.AppsAdapter;
+using static RalreNor.DataLayer.AppsAdapter;
 
 namespace RalreNor.Screens.Big.MenuScreens
 {

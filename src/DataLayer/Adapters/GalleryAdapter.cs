@@ -19,6 +19,7 @@ using DateTime = System.DateTime;
 using Exception = System.Exception;
 using Uri = Android.Net.Uri;
 
+using Container = RalreNor.Screens.Container;
 namespace RalreNor.DataLayer
 {
 	public class GalleryAdapter

@@ -9,7 +9,6 @@ using RalreNor.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
@@ -19,7 +18,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using Android.Telecom;
 using Android.App;
 using Android.Database;
 
@@ -92,7 +90,7 @@ namespace RalreNor
             Android.Util.Log.Debug("LOAD", "Game1, Container constructor (ms): " + sw.ElapsedMilliseconds.ToString(CultureInfo.InvariantCulture) + ", Activity1 time: " + Activity1.LoadStopwatch.ElapsedMilliseconds.ToString(CultureInfo.InvariantCulture));
             sw.Restart();
 
-            TouchPanel.TouchChanged += TouchPanel_TouchChanged;
+            MonoGameAndroidGameView.TouchChanged += TouchPanel_TouchChanged;
             MonoGameAndroidGameView.BackButtonChanged += AndroidGameWindow_BackButtonChanged;
             MonoGameAndroidGameView.VolumeButtonPressed += AndroidGameWindow_VolumeButtonPressed;
             MonoGameAndroidGameView.ReloadMyGraphicsContent += MonoGameAndroidGameView_ReloadMyGraphicsContent;
@@ -398,13 +396,13 @@ namespace RalreNor
         {
             Engine.RefreshUpdate = true;
             Engine.RefreshDraw = true;
-            UpdateAndroidGameView = true;
-            _gameTimer.Reset();
-            _gameTimer.Start();
-            _accumulatedElapsedTime = TimeSpan.FromTicks(166666);
+            this.UpdateAndroidGameView = true;
+            this._gameTimer.Reset();
+            this._gameTimer.Start();
+            this._accumulatedElapsedTime = TimeSpan.FromTicks(166666);
 
             // Resume accepting OnDrawFrame and OnUpdateFrame
-            GameView.Resume();
+            this.GameView.Resume();
         }
 
         /// <summary>
@@ -510,7 +508,7 @@ namespace RalreNor
                 {
                     AndroidHelpers.Listeners.TTS.Update(gameTime);
                 }
-                UpdateAndroidGameView = (Engine.RefreshUpdate || Engine.RefreshDraw || Engine.RefreshVRDraw);
+                this.UpdateAndroidGameView = (Engine.RefreshUpdate || Engine.RefreshDraw || Engine.RefreshVRDraw);
                 if (!AndroidHelpers.Listeners.TTS.TalkStartedThisLoop)
                 {
                     AndroidHelpers.Listeners.TTS.TouchDeactivated();
@@ -522,13 +520,13 @@ namespace RalreNor
                 {
                     SuppressDraw();
                 }
-                UpdateAndroidGameView = (Engine.RefreshUpdate || Engine.RefreshDraw);
+                this.UpdateAndroidGameView = (Engine.RefreshUpdate || Engine.RefreshDraw);
             }
 
-            if (!UpdateAndroidGameView)
+            if (!this.UpdateAndroidGameView)
             {
                 // Pause accepting OnDrawFrame and OnUpdateFrame
-                GameView.Pause();
+                this.GameView.Pause();
             }
 
             

@@ -21,6 +21,7 @@ using System.Globalization;
 using System.IO;
 using System.Timers;
 
+using Container = RalreNor.Screens.Container;
 namespace RalreNor.DataLayer
 {
     public class ContactsAdapter

@@ -1,14 +1,11 @@
 using Android.Graphics;
 using Android.OS;
-using Android.Preferences;
 using Android.Provider;
 using RalreNor.DataLayer;
-using RalreNor.DataLayer.Adapters;
 using RalreNor.DataLayer.ComparableItems;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.Helpers;
-using RalreNor.Managers;
 using RalreNor.Screens.Big.MenuScreens;
 using RalreNor.Screens.Components;
 using Microsoft.Xna.Framework;

@@ -3,17 +3,11 @@ using System.ComponentModel;
 using RalreNor.AndroidHelpers;
 using RalreNor.Helpers;
 using RalreNor.Screens.Big;
-using RalreNor.Screens.CommonMessageObject;
 using RalreNor.Screens.Components;
-using RalreNor.Screens.Small.NotEditableScreens;
-using RalreNor.XNABridge;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using RalreNor.Screens.Interfaces;
 using RalreNor.Screens.Small.Generic;
-using RalreNor.Screens.Managers;
 
 namespace RalreNor.Screens.Small.EditableScreens
 {

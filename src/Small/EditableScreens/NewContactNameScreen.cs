@@ -1,14 +1,12 @@
 using System;
 using RalreNor.Screens.Big;
-using RalreNor.Screens.CommonMessageObject;
 using RalreNor.Screens.Components;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using RalreNor.Screens.Interfaces;
 using RalreNor.Screens.Small.Generic;
-using RalreNor.Screens.Managers;
 
+using ButtonItems = RalreNor.Screens.Components.ButtonItems;
 namespace RalreNor.Screens.Small.EditableScreens
 {
 	public class NewContactNameScreen : GenericWriteTextScreen

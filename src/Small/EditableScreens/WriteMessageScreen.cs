@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Android.OS;
-using Koala;
-using RalreNor.Screens.CommonMessageObject;
 using RalreNor.Screens.Components;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using RalreNor.Screens.Interfaces;
 using RalreNor.Screens.Big;
 using RalreNor.Screens.Small.Generic;
 using RalreNor.Helpers;
-using RalreNor.Screens.Managers;
 using RalreNor.AndroidHelpers.Receivers;
 using Android.Telephony;
 using RalreNor.AndroidHelpers;
@@ -20,8 +16,9 @@ using Microsoft.Xna.Framework.Audio;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.DataLayer.ComparableItems;
-using RalreNor.Screens.Small.NotEditableScreens;
 
+using ButtonItems = RalreNor.Screens.Components.ButtonItems;
+using Listeners = RalreNor.AndroidHelpers.Listeners;
 namespace RalreNor.Screens.Small.EditableScreens
 {
 	public class WriteMessageScreen : GenericWriteTextScreen

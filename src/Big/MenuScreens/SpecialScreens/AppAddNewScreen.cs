@@ -13,7 +13,7 @@ using Android.Widget;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.DataLayer;
-using RalreNor.DataLayer.AppsAdapter;
+using static RalreNor.DataLayer.AppsAdapter;
 using RalreNor.Helpers;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Screens.Small.EditableScreens;

@@ -22,7 +22,7 @@ namespace RalreNor.Helpers.FontHelpers
         Dictionary<FontHelper.Type, float> fontSizes = new Dictionary<FontHelper.Type, float>();
 
         Typeface normalFont, boldFont;
-        Rect bounds = new Rect();
+        Android.Graphics.Rect bounds = new Android.Graphics.Rect();
         Dictionary<Microsoft.Xna.Framework.Color, Color> colors = new Dictionary<Microsoft.Xna.Framework.Color, Color>();
 
         float shrinkScale = 1;

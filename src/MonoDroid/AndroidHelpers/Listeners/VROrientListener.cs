@@ -11,7 +11,6 @@ namespace RalreNor.AndroidHelpers.Listeners
     using Microsoft.Xna.Framework;
 
     using RalreNor.Screens;
-    using RalreNor.GeneralClasses;
 
     public class VROrientListener
     {

@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using Android.Graphics;
 using Android.Content.Res;
 using RalreNor.Screens.Components;
-using static RalreNor.Helpers.FontHelpers.FontView;
+using static RalreNor.FontView;
 
 using XColor = Microsoft.Xna.Framework.Color;
 using SColor = System.Drawing.Color;
 
-using PathData = System.Collections.Generic.KeyValuePair<RalreNor.Helpers.FontHelpers.FontView.FontAction, Android.Graphics.Path>;
+using PathData = System.Collections.Generic.KeyValuePair<RalreNor.FontView.FontAction, Android.Graphics.Path>;
 
 namespace RalreNor.Helpers.FontHelpers
 {
@@ -66,7 +66,7 @@ namespace RalreNor.Helpers.FontHelpers
             }
         }
 
-        public void CreateNewBitmap(Point displaySize)
+        public void CreateNewBitmap(Microsoft.Xna.Framework.Point displaySize)
         {
             if (FontBitmap != null)
             {

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Receivers;
 using RalreNor.Helpers;
-using RalreNor.Helpers.DialsHelpers;
 using RalreNor.Helpers.FontHelpers;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Screens.Components;

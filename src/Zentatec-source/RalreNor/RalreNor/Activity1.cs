@@ -9,33 +9,23 @@ using Android.Widget;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Graphics;
-using RalreNor.Drawing;
 using RalreNor.Screens;
 using RalreNor.Screens.Big;
-using RalreNor.Screens.Widget;
-using RalreNor.Managers;
 using Android.Graphics;
-using Android.Views.InputMethods;
 using Android.Locations;
-using RalreNor.Maths;
 using RalreNor.Helpers;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Listeners;
-using RalreNor.AndroidHelpers.Sensors;
 using RalreNor.AndroidHelpers.Services;
 using RalreNor.AndroidHelpers.Receivers;
 using Android.Views.Animations;
-using Contact = RalreNor.Screens.Big.PeopleScreen.Contact;
 using Android.Hardware;
 using Android.Content;
 using Android.Content.PM;
 using Java.Lang;
 using Xamarin.InAppBilling;
 using Xamarin.InAppBilling.Utilities;
-using RalreNor.Screens.Big.Time.Alarm;
-using RalreNor.Screens.Big.Time.Clock;
 using RalreNor.Licence;
-using RalreNor.Screens.Big.Browser;
 
 namespace RalreNor
 {
@@ -418,11 +408,11 @@ namespace RalreNor
             btnPhoto = new ImageButton(Android.App.Application.Context);
             Android.Graphics.Drawables.StateListDrawable states = new Android.Graphics.Drawables.StateListDrawable();
             states.AddState(new int[] { Android.Resource.Attribute.StatePressed },
-                Resources.GetDrawable(Resource.Drawable.photo_on));
+                Resources.GetDrawable(Resource.Drawable.camera_btn_black));
             states.AddState(new int[] { Android.Resource.Attribute.StateFocused },
-                Resources.GetDrawable(Resource.Drawable.photo_off));
+                Resources.GetDrawable(Resource.Drawable.camera_btn));
             states.AddState(new int[] { },
-                Resources.GetDrawable(Resource.Drawable.photo_off));
+                Resources.GetDrawable(Resource.Drawable.camera_btn));
             btnPhoto.SetImageDrawable(states);
             btnPhoto.SetBackgroundColor(Android.Graphics.Color.Transparent);
             paramsBlack = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.FillParent, ViewGroup.LayoutParams.FillParent);
@@ -487,9 +477,9 @@ namespace RalreNor
         private void SetFlashButtonTexture()
         {
             if (flashActive)
-                btnFlash.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.on));
+                btnFlash.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.flash));
             else
-                btnFlash.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.off));
+                btnFlash.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.flash_disabled));
 
         }
 

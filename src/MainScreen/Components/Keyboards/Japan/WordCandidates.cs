@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RalreNor.Helpers;
 using RalreNor.Helpers.FontHelpers;
-using RalreNor.Screens._Base;
 
 
 namespace RalreNor.Screens.Components.Keyboards.Japan

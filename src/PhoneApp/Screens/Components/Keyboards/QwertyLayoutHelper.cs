@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Engine;
+using static RalreNor.Engine;
 using RalreNor.Helpers;
 
 namespace RalreNor.Screens.Components.Keyboards

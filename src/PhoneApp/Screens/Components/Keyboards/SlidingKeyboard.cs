@@ -5,8 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using RalreNor.Helpers;
-using RalreNor.Backend;
-using Engine;
+using static RalreNor.Engine;
 using Microsoft.Xna.Framework.Input;
 using RalreNor.AndroidHelpers;
 

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using RalreNor.Helpers;
 
+using FontHelpers = RalreNor.Helpers.FontHelpers;
 namespace RalreNor.Screens.Components
 {
     public class TopBanner

@@ -1,14 +1,10 @@
 using Android.Graphics;
-using RalreNor.Activity;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.DataLayer;
 using RalreNor.Helpers;
 using RalreNor.Screens.Big.Parts;
-using RalreNor.Screens.Big.TextInput;
 using RalreNor.Screens.Components;
 using RalreNor.Screens.Components.ButtonItems;
-using RalreNor.Screens.Small.MenuScreens;
-using RalreNor.Screens.Small.MenuScreens.Components;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -16,6 +12,8 @@ using Microsoft.Xna.Framework.Input.Touch;
 using System.Collections.Generic;
 using System.ComponentModel;
 
+using FontHelpers = RalreNor.Helpers.FontHelpers;
+using Rect = RalreNor.Helpers.Rect;
 namespace RalreNor.Screens.Big.MenuScreens
 {
     public class ContactDetailScreen : MenuScreen

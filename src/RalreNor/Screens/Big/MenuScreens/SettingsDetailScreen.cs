@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using RalreNor.DataLayer.SettingsAdapter;
+using static RalreNor.DataLayer.SettingsAdapter;
 using RalreNor.Screens.Components.ButtonItems;
 using Microsoft.Xna.Framework.Input.Touch;
 using RalreNor.Helpers.FontHelpers;

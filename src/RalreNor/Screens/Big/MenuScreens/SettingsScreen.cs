@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-using RalreNor.DataLayer.SettingsAdapter;
+using static RalreNor.DataLayer.SettingsAdapter;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Helpers;
 using RalreNor.AndroidHelpers.Receivers;

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Android.Content;
-using Android.Preferences;
 using RalreNor.Helpers;
 using System.Collections.Generic;
 using RalreNor.Helpers.FontHelpers;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.OS;
 using RalreNor.DataLayer.ComparableItems;
-using RalreNor.Helpers.ASyncTasks;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Screens.Components;
 using RalreNor.Screens.Small.EditableScreens;
@@ -11,7 +10,7 @@ using RalreNor.Screens.Small;
 using RalreNor.AndroidHelpers.Receivers;
 using RalreNor.Helpers;
 using RalreNor.AndroidHelpers;
-using Engine;
+using static RalreNor.Engine;
 
 namespace RalreNor.Screens.Big.MenuScreens
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Engine;
+using static RalreNor.Engine;
 using RalreNor.Screens.Components.ButtonItems;
 using System.Globalization;
 using RalreNor.Helpers;

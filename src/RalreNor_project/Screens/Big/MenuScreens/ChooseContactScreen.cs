@@ -1,7 +1,6 @@
 using Android.App;
 using RalreNor.DataLayer;
 using RalreNor.Helpers;
-using RalreNor.Model;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Screens.Small.EditableScreens;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,5 +1,4 @@
 using RalreNor.Helpers;
-using RalreNor.Model;
 using RalreNor.Screens.Components.ButtonItems;
 using Microsoft.Xna.Framework.Graphics;
 using System;

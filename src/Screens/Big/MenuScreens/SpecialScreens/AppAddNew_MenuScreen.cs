@@ -1,13 +1,10 @@
 using System;
 using Android.Content.PM;
-using Android.Net.Wifi;
 using RalreNor.AndroidHelpers;
 using RalreNor.Helpers;
 using RalreNor.Screens.Components;
 using RalreNor.Screens.Components.ButtonItems;
-using RalreNor.Screens.StateParameters;
 using Microsoft.Xna.Framework;
-using RalreNor.Screens.Components.Informers;
 using System.ComponentModel;
 
 namespace RalreNor.Screens.Big.MenuScreens.SpecialScreens

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using RalreNor.Helpers;
@@ -20,12 +19,8 @@ using Android.Util;
 using Android.Provider;
 using Android.OS;
 using Android.App;
-using Android.Telecom;
-using Android.Support.V4.App;
 using Android.Content.PM;
 using Android.Content.Res;
-using Android.Gestures;
-using InAppBilling;
 
 namespace RalreNor.Screens.Big.MenuScreens
 {

@@ -12,7 +12,6 @@ using RalreNor.Screens.Components.Keyboards;
 using RalreNor.Screens.Components.Keyboards.Japan;
 using RalreNor.Screens.Small.Generic;
 using Xamarin.InAppBilling.Utilities;
-using RalreNor.Screens.Small.Default;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.DataLayer;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using RalreNor.Helpers;
 using RalreNor.Helpers.FontHelpers;
 using RalreNor.Screens.Big.MenuScreens;
-using RalreNor.Screens.Small.Data;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

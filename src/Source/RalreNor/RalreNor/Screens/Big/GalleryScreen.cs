@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 
 using RalreNor.DataLayer;
-using RalreNor.DataLayer.SyncTasks;
 using RalreNor.DataLayer.ComparableItems;
 using RalreNor.Screens;
 using RalreNor.Screens.Big.Parts;
@@ -30,6 +29,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Util;
 
+using FontHelpers = RalreNor.Helpers.FontHelpers;
 namespace RalreNor.Screens.Big
 {
 	public class GalleryScreen : Screen

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Content;
 using System.ComponentModel;
 using RalreNor.Screens.Components.ButtonItems;
 using RalreNor.Screens.Small.EditableScreens;
-using RalreNor.DataLayer.AppsAdapter;
+using static RalreNor.DataLayer.AppsAdapter;
 using RalreNor.Helpers;
 
 // Android

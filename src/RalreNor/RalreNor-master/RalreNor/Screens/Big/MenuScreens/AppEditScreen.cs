@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using System.ComponentModel;
 using RalreNor.Screens.Big.MenuScreens.SpecialScreens;
-using RalreNor.DataLayer.AppsAdapter;
+using static RalreNor.DataLayer.AppsAdapter;
 using RalreNor.Screens.Components.ButtonItems;
 
 namespace RalreNor.Screens.Big.MenuScreens
