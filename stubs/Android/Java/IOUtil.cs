@@ -49,7 +49,8 @@ namespace Java.Util
         readonly System.Globalization.CultureInfo culture;
         Locale(System.Globalization.CultureInfo culture) { this.culture = culture; }
 
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentUICulture);
+        /// <summary>The phone's locale: the device setting locale (default en-US).</summary>
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.GetCultureInfo(AndroidStandIn.Device.Setting("locale", "en-US")));
 
         public string ISO3Language => culture.ThreeLetterISOLanguageName;
     }

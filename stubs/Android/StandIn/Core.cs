@@ -147,6 +147,12 @@ namespace AndroidStandIn
         public static void Start(Context context, Intent intent)
         {
             Device.Log("activity", "start " + intent);
+            if (intent.Action == Android.Provider.Telephony.Sms.Intents.ActionChangeDefault)
+            {
+                // Android's "change default SMS app" dialog: the person answers yes.
+                Providers.PutSetting("secure", "sms_default_application", intent.GetStringExtra(Android.Provider.Telephony.Sms.Intents.ExtraPackageName));
+                return;
+            }
             Host.StartActivity?.Invoke(context, intent);
         }
     }

@@ -111,8 +111,9 @@ namespace Android.Provider
     {
         public static partial class Sms
         {
-            /// <summary>The package of the default SMS app (device setting "default_sms_app").</summary>
-            public static string GetDefaultSmsPackage(Context context) => Device.Setting("default_sms_app", "com.android.messaging");
+            /// <summary>The package of the default SMS app (the one the user chose, else device setting "default_sms_app").</summary>
+            public static string GetDefaultSmsPackage(Context context) =>
+                Providers.GetSetting("secure", "sms_default_application") ?? Device.Setting("default_sms_app", "com.android.messaging");
 
             public static partial class Intents
             {
