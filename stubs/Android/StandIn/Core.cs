@@ -134,8 +134,8 @@ namespace AndroidStandIn
     {
         public static void Create(Activity a, Android.OS.Bundle state) => a.OnCreate(state);
         public static void Start(Activity a) => a.OnStart();
-        public static void Resume(Activity a) => a.OnResume();
-        public static void Pause(Activity a) => a.OnPause();
+        public static void Resume(Activity a) { a.OnResume(); a.IsResumed = true; }
+        public static void Pause(Activity a) { a.IsResumed = false; a.OnPause(); }
         public static void Stop(Activity a) => a.OnStop();
         public static void Destroy(Activity a) => a.OnDestroy();
         public static void NewIntent(Activity a, Intent intent) => a.OnNewIntent(intent);
@@ -282,14 +282,15 @@ namespace AndroidStandIn
     public static partial class Permissions
     {
         static readonly HashSet<string> granted = new HashSet<string>();
-        static bool loaded;
+        static string loadedFrom;
 
         static string FilePath => Path.Combine(Device.Folder(""), "granted_permissions.txt");
 
         static void Load()
         {
-            if (loaded) return;
-            loaded = true;
+            if (loadedFrom == Device.DataDir) return;
+            loadedFrom = Device.DataDir;
+            granted.Clear();
             if (File.Exists(FilePath)) granted.UnionWith(File.ReadAllLines(FilePath).Where(l => l.Length > 0));
         }
 
@@ -314,7 +315,14 @@ namespace AndroidStandIn
                 File.WriteAllLines(FilePath, granted);
             }
             Device.Log("permission", string.Join(", ", permissions.Select((p, i) => p + "=" + results[i])));
-            UiThread.PostLater(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
+            // Android's permission dialog is an activity of its own: the app pauses while it shows.
+            UiThread.PostLater(() =>
+            {
+                bool resumed = activity.IsResumed;
+                if (resumed) ActivityThread.Pause(activity);
+                activity.OnRequestPermissionsResult(requestCode, permissions, results);
+                if (resumed) ActivityThread.Resume(activity);
+            });
         }
     }
 

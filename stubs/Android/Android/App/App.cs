@@ -30,6 +30,9 @@ namespace Android.App
 
         public bool IsTaskInBack { get; private set; }
 
+        /// <summary>Between OnResume and OnPause (kept by ActivityThread).</summary>
+        public bool IsResumed { get; internal set; }
+
         public void SetContentView(View view) => ContentView = view;
 
         public bool MoveTaskToBack(bool nonRoot)
