@@ -22,7 +22,7 @@ namespace RalreNor.Helpers
             return new DateTime(now.Year, now.Month, now.Day);
         }
 
-        public static string FormatDateTime(DateTime d, bool showTodayYesterday = true)
+        public static string FormatDateTime(this DateTime d, bool showTodayYesterday = true)
         {
             var now = GetCorrectNow();
             if (showTodayYesterday)
@@ -39,7 +39,7 @@ namespace RalreNor.Helpers
             return d.ToString("g");
         }
 
-        public static string FormatDate(DateTime d, bool showTodayYesterday = true)
+        public static string FormatDate(this DateTime d, bool showTodayYesterday = true)
         {
             var now = GetCorrectNow();
             if (showTodayYesterday)
@@ -56,7 +56,7 @@ namespace RalreNor.Helpers
             return d.ToString("d");
         }
 
-        public static string FormatMinutes(TimeSpan t)
+        public static string FormatMinutes(this TimeSpan t)
         {
             string minuteString = Engine.Lang.Get("min");
             string sub = t.Seconds.ToString(CultureInfo.InvariantCulture);
@@ -111,7 +111,7 @@ namespace RalreNor.Helpers
             return toReturn;
         }
 
-        public static string FormatCallCount(int count)
+        public static string FormatCallCount(this int count)
         {
             string toReturn = Engine.Lang.Get("show") + " " + count + " ";
             if (Engine.Lang.GetSystemUICulture() == LanguageHelper.LanguageName.Czech)
@@ -487,7 +487,7 @@ namespace RalreNor.Helpers
             return ContainsPureFilter(str, f);
         }
 
-        public static bool ContainsPureFilter(string str, string pureFilter)
+        public static bool ContainsPureFilter(this string str, string pureFilter)
         {
             var s = str.ToLowerInvariant();
             s = RemoveDiacritics(s);
@@ -508,7 +508,7 @@ namespace RalreNor.Helpers
         /// <summary>
         /// Removes the diacritics.
         /// </summary>
-        public static string RemoveDiacritics(string s)
+        public static string RemoveDiacritics(this string s)
         {
             var normalizedString = s.Normalize(NormalizationForm.FormD);
             var stringBuilder = new StringBuilder();

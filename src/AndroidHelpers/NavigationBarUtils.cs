@@ -80,7 +80,7 @@ namespace RalreNor.AndroidHelpers
                     value = NavigationBarUtils.topShown_bottomShown;
                 else if (Engine.SystemPanel == Engine.SystemPanelType.FullScreen)
                     value = NavigationBarUtils.topShown_bottomHidden;
-                else if (Engine.SystemPanel == Engine.SystemPanelType.Immersive)
+                else if (Engine.SystemPanel == Engine.SystemPanelType.LowProfile)
                     value = NavigationBarUtils.topShown_bottomImmersive;
             }
             else
@@ -89,7 +89,7 @@ namespace RalreNor.AndroidHelpers
                     value = NavigationBarUtils.topHidden_bottomShown;
                 else if (Engine.SystemPanel == Engine.SystemPanelType.FullScreen)
                     value = NavigationBarUtils.topHidden_bottomHidden;
-                else if (Engine.SystemPanel == Engine.SystemPanelType.Immersive)
+                else if (Engine.SystemPanel == Engine.SystemPanelType.LowProfile)
                     value = NavigationBarUtils.topHidden_bottomImmersive;
             }
 

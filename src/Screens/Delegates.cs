@@ -8,10 +8,10 @@ namespace RalreNor.Screens
 {
     public delegate void BoolMethodHandler(bool b);
     public delegate void VoidMethodHandler();
-    public delegate void SwitchSmallHandler(String screenID, Boolean animBack);
-    public delegate void SwitchBigHandler(String screenID, Boolean animBack);
-    public delegate void ChangeToSmallHandler(Boolean animBack);
-    public delegate void ChangeToBigHandler(Boolean animBack);
+    public delegate void SwitchSmallHandler(String screenID, Boolean animBack = false);
+    public delegate void SwitchBigHandler(String screenID, Boolean animBack = false);
+    public delegate void ChangeToSmallHandler(Boolean animBack = false);
+    public delegate void ChangeToBigHandler(Boolean animBack = false);
     public delegate void NotifItemMethodHandler(NotifItem notifItem);
     public delegate void PointMethodHandler(Point p);
     public delegate void ButtonItemMethodHandler(AbsButtonItem item);

@@ -83,7 +83,7 @@ namespace RalreNor.Screens
         public SmallTopButtonColorType SmallColor = SmallTopButtonColorType.Blue;
         public SmallTopButtonColorType SmallColor2 = SmallTopButtonColorType.Blue;
 
-        public GreenButtonType GreenButton = GreenButtonType.OK;
+        public GreenButtonType GreenButton = GreenButtonType.Favorites;
         public MenuButtonType MenuButton = MenuButtonType.MenuDots;
 
         public bool CanDeleteChars = false;
@@ -220,13 +220,13 @@ namespace RalreNor.Screens
 
         public abstract void Draw(SpriteBatch spriteBatch, float alpha, float xMoveCoef);
 
-        public void Draw(SpriteBatch spriteBatch, float alpha)
+        public void Draw(SpriteBatch spriteBatch, float alpha = 1f)
         {
             Draw(spriteBatch, alpha, 0f);
         }
 
 
-        public virtual void DrawOverBottomSystemPanel(SpriteBatch spriteBatch, float alpha, float xMoveCoef)
+        public virtual void DrawOverBottomSystemPanel(SpriteBatch spriteBatch, float alpha, float xMoveCoef = 0)
         {
             
         }

@@ -50,7 +50,7 @@ namespace RalreNor.DataLayer
             Categories.Clear();
 
             // Activation button for Bronze version
-            if (Engine.AppEdition == Engine.AppEditionType.Bronze)
+            if (Engine.AppEdition == Engine.AppEditionType.Silver)
             {
                 bool show = true;
 
@@ -219,7 +219,7 @@ namespace RalreNor.DataLayer
                 HelperString_OneLine = "password_protect_helper",
                 SelectedItem = 1,
             };
-            if (Engine.AppCurrentState == Engine.AppEditionType.Bronze)
+            if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                 pwItem.Locked = true;
             Items.Add(pwItem);
 
@@ -303,7 +303,7 @@ namespace RalreNor.DataLayer
             if (Activity1.ALLOW_VR_MODE == true)
                 fastAccessItem.Items.Add(new ItemString("vr_mode"));
 
-            if (Engine.AppCurrentState == Engine.AppEditionType.Bronze)
+            if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                 fastAccessItem.Locked = true;
             Items.Add(fastAccessItem);
 

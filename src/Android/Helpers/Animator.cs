@@ -36,7 +36,7 @@ namespace RalreNor.Helpers
             this.lastElapsedMs = -1;
         }
 
-        public Animator(float maxAnimTime, Screens.VoidMethodHandler animMaximized, Screens.VoidMethodHandler animMinimized)
+        public Animator(float maxAnimTime, Screens.VoidMethodHandler animMaximized, Screens.VoidMethodHandler animMinimized = null)
         {
             this.maxAnimTime = maxAnimTime;
             this.animMaximized = animMaximized;

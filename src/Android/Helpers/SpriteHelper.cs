@@ -297,7 +297,7 @@ namespace RalreNor.Helpers
         }
 
         //baseDestRectangle_size_based_on_240_400 is not of baseDestRectangle's size, but size of it's bounding box for 240x400 space
-        public Rectangle Draw(SpriteBatch spriteBatch, ref Texture2D tx, Rectangle baseDestRectangle, Rectangle baseSourceRect, float alpha, float xMoveCoef)//basePosition uses 240x400 coordinate system (not 300x500)
+        public Rectangle Draw(SpriteBatch spriteBatch, ref Texture2D tx, Rectangle baseDestRectangle, Rectangle baseSourceRect, float alpha, float xMoveCoef = 0)//basePosition uses 240x400 coordinate system (not 300x500)
         {
             return Draw(spriteBatch, ref tx, baseDestRectangle, baseSourceRect, alpha, xMoveCoef, Color.White);
         }

@@ -235,7 +235,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         public void PressedEditFavorites(AbsButtonItem item)
         {
-            MoveToScreen(Container.AppsAdapter.FavsAppList.Count == 0 ? Container.Type.AppsEditEmpty : Container.Type.AppsEdit, REMOVE_FILTER);
+            MoveToScreen(Container.AppsAdapter.FavsAppList.Count == 0 ? Container.Type.AppsAddNew : Container.Type.AppsEdit, REMOVE_FILTER);
         }
 
         public override void PressedAddButton()

@@ -93,7 +93,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                     string lowerFilter = Filter.ToLowerInvariant().RemoveDiacritics();
 
                     int allCallCount = Container.CallAdapter.AllCallsList.Count;
-                    if (Engine.AppCurrentState == Engine.ApplicationState.Inactive)
+                    if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                     {
                         allCallCount = Math.Min(allCallCount, 3);
                     }
@@ -169,7 +169,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         {
             lock (tempLock)
             {
-                if (Engine.AppCurrentState == Engine.ApplicationState.Inactive && AllItemsCount < (int)e.Result)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver && AllItemsCount < (int)e.Result)
                 {
                     int index = tempItems.Count;
                     this.categories.Add(index, Engine.Lang.Get("other"));
@@ -210,7 +210,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         protected override void ContentPressedItemLogic(AbsButtonItem item)
         {
-            if (Engine.AppCurrentState == Engine.ApplicationState.Inactive && item.DrawExtraWideShadow)
+            if (Engine.AppCurrentState == Engine.AppEditionType.Silver && item.DrawExtraWideShadow)
             {
                 Container.MoveFromBigScreen(this.ID, Container.Type.Upgrade, SwitchBigEvent, null, null);
             }

@@ -2,7 +2,7 @@ using System;
 
 namespace RalreNor.DataLayer.ComparableItems
 {
-    public interface IDateSortableItem
+    public interface IDateSortableItem : IComparable<IDateSortableItem>
     {
         DateTime Time { get; set; }
     }

@@ -126,14 +126,14 @@ namespace RalreNor.Screens.Big
 
                 if (message.Type == MessageListScreen.MessageType.Sent)
                     Title = Engine.Lang.Get("sent");
-                else if (message.Type == MessageListScreen.MessageType.Received)
+                else if (message.Type == MessageListScreen.MessageType.Inbox)
                     Title = Engine.Lang.Get("received");
                 else if (message.Type == MessageListScreen.MessageType.Saved)
                     Title = Engine.Lang.Get("saved");
 
                 formatedTime = Operations.FormatDateTime(message.Time, true);
 
-                TopButton = (message.IsSavedMessage ? TopButtonType.Delete : TopButtonType.None);
+                TopButton = (message.IsSavedMessage ? TopButtonType.Remove : TopButtonType.NoButton);
 
                 float yStart, yEnd, yContentIndent;
                 GetScrollableTextParams(out yStart, out yEnd, out yContentIndent);
@@ -173,7 +173,7 @@ namespace RalreNor.Screens.Big
 
                 if (message.IsSavedMessage)
                     items[0].Title = Engine.Lang.Get("edit");
-                else if (message.Type == MessageListScreen.MessageType.Received)
+                else if (message.Type == MessageListScreen.MessageType.Inbox)
                     items[0].Title = Engine.Lang.Get("reply");
                 else if (message.Type == MessageListScreen.MessageType.Sent)
                     items[0].Title = Engine.Lang.Get("send_another");
@@ -249,7 +249,7 @@ namespace RalreNor.Screens.Big
                 if (message.IsSavedMessage)
                     screenType = Container.Type.SavedMessages;
                 else
-                    screenType = (message.Type == MessageListScreen.MessageType.Sent ? Container.Type.SentMessages : Container.Type.InboxMessages);
+                    screenType = (message.Type == MessageListScreen.MessageType.Sent ? Container.Type.SentMessages : Container.Type.ReceivedMessages);
 
                 Container.MoveFromBigScreen(ID, screenType, SwitchBigEvent, null, null);
                 Container.SelectedBig.ResetScreen();

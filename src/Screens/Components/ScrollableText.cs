@@ -708,7 +708,7 @@ namespace RalreNor.Screens.Components
             }
             else
             {
-                if (Container.SelectedSmall.KeypadType == IMSmallItem.IMKeypadType.NumKeyboard)
+                if (Container.SelectedSmall.KeypadType == Screen.KeyType.NumericKeypad)
                     activeTextLength = Engine.NumKeyboardObject.GetLastActiveLettersCount();
                 else
                     activeTextLength = Engine.TextKeyboardObject.GetLastActiveLettersCount();

@@ -74,7 +74,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 				Title = Engine.Lang.Get("call") + ": " + displayName;
 			}
 			else {
-				if (Engine.MainScreen == Engine.ScreenType.Small) {
+				if (Engine.MainScreen == Engine.MainScreenType.Keypad) {
 					Title = Engine.Lang.Get("call_number") + ":";
 				}
 				else {
@@ -88,7 +88,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 			if (CallHelper.StartCall(GetInputString())) {
 				System.Threading.Thread.Sleep(300);
 				(Container.SmallScreens[Container.GetID(Container.Type.SmallDialNumber)] as DialNumberScreen).Input_ClearAllChars();
-				if (Engine.MainScreen == Engine.ScreenType.Small) {
+				if (Engine.MainScreen == Engine.MainScreenType.Keypad) {
 					Container.MoveFromSmallScreen(ID, Container.Type.SmallDefault, SwitchSmallEvent, null, null, false);
 				}
 				else {

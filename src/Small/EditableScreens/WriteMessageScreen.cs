@@ -47,7 +47,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 		{
 			MessageLangParam = "cancel2_message";
 			OKButtonLabel = Engine.Lang.Get("send_btn");
-			SmallTopButton = Engine.AllowDictatingText ? SmallTopButtonType.Dictator : SmallTopButtonType.NoButton;
+			SmallTopButton = Engine.AllowDictatingText ? SmallTopButtonType.Mic : SmallTopButtonType.NoButton;
 			Vector2 itemPos = GetSmallScreenItemPosition();
 
 			item = new ButtonItems.SmallButtonItem(ButtonItems.SmallButtonItem.Type.Xko, Engine.Lang.Get("stop_recording"), "", "", null, ButtonItems.SmallButtonItem.BackgroundType.Red);
@@ -176,7 +176,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 			}
 
 			OKButtonLabel = Engine.Lang.Get(SMSnumber == "" ? "recipient_btn" : "send_btn");
-			SmallTopButton = Engine.AllowDictatingText ? SmallTopButtonType.Dictator : SmallTopButtonType.NoButton;
+			SmallTopButton = Engine.AllowDictatingText ? SmallTopButtonType.Mic : SmallTopButtonType.NoButton;
 			SetContactButtonVisibility();
 			if (contactButtonDisplayed)
 				SetSmallScrollSize();

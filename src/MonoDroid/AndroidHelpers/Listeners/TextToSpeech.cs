@@ -79,7 +79,7 @@ namespace RalreNor.AndroidHelpers.Listeners
             return waitTouchConfirmed > 0;
         }
 
-        public static void TouchPressed(string text, bool startVibration = true)
+        public static void TouchPressed(string text = "", bool startVibration = true)
         {
             if (startVibration)
             {

@@ -24,7 +24,7 @@ namespace RalreNor.Helpers
             return (int)(n + 0.5f);
         }
 
-        public static Rectangle Plus(Rectangle r1, Rectangle r2)
+        public static Rectangle Plus(this Rectangle r1, Rectangle r2)
         {
             return new Rectangle(r1.X + r2.X, r1.Y + r2.Y, r1.Width + r2.Width, r1.Height + r2.Height);
         }

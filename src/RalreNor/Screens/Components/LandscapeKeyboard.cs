@@ -147,7 +147,7 @@ namespace RalreNor.Screens.Components
 			btnWidths = new int [this.layoutScreen.Count, layoutScreen [0].Length];
 			
 			int baseHeight = Engine.GetBaseHeight() - 2 - 76;
-			int btnHeight = Container.KeyboardWidthSmallButton;
+			int btnHeight = Con.LANDSCAPEKEY_HEIGHT;
 			
 			btnWidth = (baseHeight + 2) / layoutScreen [0].Length - 2;
 			
@@ -593,17 +593,17 @@ namespace RalreNor.Screens.Components
 		
 		public void Initialize_JP (int width, int yPos)
 		{
-			int smallHeight = Container.KeyboardWidthSmallButton;
+			int smallHeight = Con.LANDSCAPEKEY_HEIGHT;
 			
 			candBaseWidth = width;
 			candBasePosition = new Vector2(2, yPos);
 			
 			Vector2 bgPos = candBasePosition - new Vector2(0, smallHeight);
 			Vector2 largePos = candBasePosition + new Vector2(0, 6);
-			wordCandidates.Init (candBaseWidth, bgPos, drawBackground: true);
+			wordCandidates.Init (candBaseWidth, bgPos, true);
 			wordCandidates.SetEvents (CandidatePressed, MakeLargeButtonPressed, MakeSmallButtonPressed);
 			
-			largeCandidates.Init (candBaseWidth, largePos, drawBackground: true);
+			largeCandidates.Init (candBaseWidth, largePos, true);
 			largeCandidates.SetEvents (CandidatePressed, MakeLargeButtonPressed, MakeSmallButtonPressed,
 			                           MakeChangeScreenLargePressed, MakeChangeScreenSmallPressed);
 			
@@ -629,7 +629,7 @@ namespace RalreNor.Screens.Components
 			
 			float candSize = linesCount * 55;
 
-			float startY = candBasePosition.Y + Container.KeyboardWidthSmallButton - candSize;
+			float startY = candBasePosition.Y + Con.LANDSCAPEKEY_HEIGHT - candSize;
 			
 			screen.ScrollText.SetStartAndEnd (3, startY + 13);
 			screen.ScrollText.AutoScrollToCursor ();
@@ -985,7 +985,7 @@ namespace RalreNor.Screens.Components
 		
 		void SetWordCandidates (List<string> candidates)
 		{
-			linesCount = wordCandidates.SetCandidates (candidates, maxSmallCandidatesCount, isNotHiragana: true, drawRomanji: false, drawHiragana: true); 
+			linesCount = wordCandidates.SetCandidates (candidates, maxSmallCandidatesCount, isLandscapeKeyboard: true); 
 			
 			UpdateScrollableText ();
 		}
@@ -1045,7 +1045,7 @@ namespace RalreNor.Screens.Components
 
 				bool showNoneAvailable = (convertedLetters.Count > 0) && isChinese;
 
-				wordCandidates.Draw(spriteBatch, drawFromLeft: leftArrowUnderline, showNoneAvailable: showNoneAvailable, highlighIndex: chineseSelectedIndex - 1);
+				wordCandidates.Draw(spriteBatch, leftArrowUnderline, showNoneAvailable, chineseSelectedIndex - 1);
 			} else if (animCandidate.State == Animator.StateType.BigScreen) {
 				Container.DrawBackroundOnRectangle_Landscape(spriteBatch, bgRect, 1);
 				
@@ -1073,7 +1073,7 @@ namespace RalreNor.Screens.Components
 			if (layout.Type == GenericKeyboard.LayoutType.JapanHiragana) {
 				middleText = "あ";
 				bottomText = "A1";
-			} else if (layout.Type == GenericKeyboard.LayoutType.JapanQwerty) {
+			} else if (layout.Type == GenericKeyboard.LayoutType.ABC) {
 				topText = "あ";
 				middleText = "A";
 				bottomText = "1";

@@ -164,7 +164,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         {
             Container.RemoveLastScreenFromStack();
             Container.Type type = Container.GetTypeFromScreenID(Container.PeekLastScreenID());
-            MoveToScreen(type == Container.Type.NoScreen ? Container.GetDefaultScreenType() : type, null);
+            MoveToScreen(type == Container.Type.Empty ? Container.GetDefaultScreenType() : type, null);
             base.PressedOKButton();
         }
 

@@ -138,7 +138,7 @@ namespace RalreNor.Screens.Components.Keyboards
 	        small = new List<string>();
 	        big = new List<string>();
 
-	        if (Engine.SelectedLayout == Engine.LayoutKeyboardType.Qwerty || Engine.SelectedLayout == Engine.LayoutKeyboardType.QwertZ)
+	        if (Engine.SelectedLayout == Engine.LayoutKeyboardType.QwertY || Engine.SelectedLayout == Engine.LayoutKeyboardType.QwertZ)
 	        {
 	            var topBig = "Y";
 	            var topSmall = "y";

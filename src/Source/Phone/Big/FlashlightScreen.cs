@@ -111,7 +111,7 @@ namespace RalreNor.Screens.Big
             }
             catch (Exception e)
             {
-                ExceptionLogger.LogException(e, logToAnalytics: false, writeToGameLog: true);
+                ExceptionLogger.LogException(e, false, true);
             }
 
             
@@ -151,7 +151,7 @@ namespace RalreNor.Screens.Big
             }
             catch (Exception e)
             {
-                ExceptionLogger.LogException(e, logToAnalytics: false, writeToGameLog: true);
+                ExceptionLogger.LogException(e, false, true);
             }
             
         }

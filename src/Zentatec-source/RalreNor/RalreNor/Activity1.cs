@@ -24,7 +24,6 @@ using Android.Content;
 using Android.Content.PM;
 using Java.Lang;
 using Xamarin.InAppBilling;
-using Xamarin.InAppBilling.Utilities;
 using RalreNor.Licence;
 
 namespace RalreNor
@@ -60,6 +59,9 @@ namespace RalreNor
         public static bool IS_ORANGE = false;
         public static bool IS_JAPAN = false;
         public static bool IS_CSAS_PROTOTYPE = false;
+        public static bool IS_TALTETRO_PROTOTYPE = false;
+        public static bool IS_JALDARA = false;
+        public static bool IS_RENDATEC = false;
         public static bool ALLOW_VR_MODE = false;
 
         public static bool ALLOW_BETA_LANGUAGES = false;

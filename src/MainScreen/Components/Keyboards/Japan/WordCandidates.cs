@@ -86,7 +86,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 			this.makeChangeScreenSmallPressed = makeChangeScreenSmallPressed;
 		}
 
-		public int SetCandidates(List<string> candidateList, int linesCount, bool isSmallCandidates, bool isLargeCandidates, bool allowOneCandidate = false, int yMoveLines = 0, bool isLandscapeKeyboard = false)
+		public int SetCandidates(List<string> candidateList, int linesCount, bool isSmallCandidates = true, bool isLargeCandidates = false, bool allowOneCandidate = false, int yMoveLines = 0, bool isLandscapeKeyboard = false)
 		{
 			this.linesCount = linesCount;
 			linesCount -= yMoveLines;

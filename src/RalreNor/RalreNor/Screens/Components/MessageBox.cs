@@ -257,7 +257,7 @@ namespace RalreNor.Screens.Components
       Vector2 baseTouchPos)
     {
       MessageBox.PressedButtonType pressedButtonType = MessageBox.PressedButtonType.NoButton;
-      if (this.item.ButtonStyle == MessageObject.ButtonStyleType.TwoSmallButtons)
+      if (this.item.ButtonStyle == MessageObject.ButtonStyleType.SmallButtons)
       {
         if (Engine.Sprites.Collides(touch, ref MessageBox.txRed, this.btnPosLeft))
           pressedButtonType = MessageBox.PressedButtonType.Left;
@@ -369,7 +369,7 @@ namespace RalreNor.Screens.Components
       double num1 = this.leftPressed ? 2.0 : 0.0;
       double num2 = this.rightPressed ? 2.0 : 0.0;
       double num3 = this.thirdPressed ? 2.0 : 0.0;
-      if (this.item.ButtonStyle == MessageObject.ButtonStyleType.TwoSmallButtons)
+      if (this.item.ButtonStyle == MessageObject.ButtonStyleType.SmallButtons)
       {
         if (this.item.LeftButtonType != MessageObject.ButtonType.NoButton)
         {

@@ -60,8 +60,8 @@ namespace RalreNor.Screens.Components
 
         public void TouchPressed(Vector2 screenTouchPos)
         {
-            pressed1 = (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn1Pos) && Container.SelectedSmall.SmallTopButton != Screen.SmallTopButtonType.None);
-            pressed2 = (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn2Pos) && Container.SelectedSmall.SmallTopButton2 != Screen.SmallTopButtonType.None);
+            pressed1 = (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn1Pos) && Container.SelectedSmall.SmallTopButton != Screen.SmallTopButtonType.NoButton);
+            pressed2 = (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn2Pos) && Container.SelectedSmall.SmallTopButton2 != Screen.SmallTopButtonType.NoButton);
 
             if (pressed1)
                 AndroidHelpers.Listeners.TTS.TouchPressed(GetPictogramText(Container.SelectedSmall.SmallTopButton), true);
@@ -98,7 +98,7 @@ namespace RalreNor.Screens.Components
         {
             Screen scr = Container.SelectedSmall;
 
-            if (buttonType == Screen.SmallTopButtonType.None)
+            if (buttonType == Screen.SmallTopButtonType.NoButton)
                 return;
 
             if (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btnPos))
@@ -161,7 +161,7 @@ namespace RalreNor.Screens.Components
         }
         private void DrawEachButtonBackground(SpriteBatch spriteBatch, float lastAlpha, float newAlpha, Screen.SmallTopButtonType lastButtonType, Screen.SmallTopButtonType newButtonType, Screen.SmallTopButtonColorType lastColorType, Screen.SmallTopButtonColorType newColorType, Vector2 btnPos, bool pressed) 
         {
-            if (lastButtonType != Screen.SmallTopButtonType.None && newButtonType != Screen.SmallTopButtonType.None)
+            if (lastButtonType != Screen.SmallTopButtonType.NoButton && newButtonType != Screen.SmallTopButtonType.NoButton)
                 DrawBtnBackground(spriteBatch, 1, lastButtonType, lastColorType, btnPos, pressed);
             else
             {
@@ -183,11 +183,11 @@ namespace RalreNor.Screens.Components
                 customThemeCoef = 0.7f;
             }
 
-            if (buttonType != Screen.SmallTopButtonType.None)
+            if (buttonType != Screen.SmallTopButtonType.NoButton)
             {
                 if (pressed == false)
                 {
-                    if (colorType == Screen.SmallTopButtonColorType.Gray)
+                    if (colorType == Screen.SmallTopButtonColorType.Blue)
                         Engine.Sprites.Draw(spriteBatch, ref txBackBtn, btnPos, alpha * customThemeCoef, 0, Vector2.One, bgBtnColor);
                     else if (colorType == Screen.SmallTopButtonColorType.Green)
                         Engine.Sprites.Draw(spriteBatch, ref txBackIcon2, btnPos, alpha * customThemeCoef, 0, Vector2.One, bgBtnColor);
@@ -233,9 +233,9 @@ namespace RalreNor.Screens.Components
             if (scr.Title != "")
             {
                 int trim = 0;
-                if (scr.SmallTopButton != Screen.SmallTopButtonType.None)
+                if (scr.SmallTopButton != Screen.SmallTopButtonType.NoButton)
                     trim = 320 - 274;
-                if (scr.SmallTopButton2 != Screen.SmallTopButtonType.None)
+                if (scr.SmallTopButton2 != Screen.SmallTopButtonType.NoButton)
                     trim += 320 - 268;
 
                 if (topBarText != "")
@@ -260,9 +260,9 @@ namespace RalreNor.Screens.Components
                 Vector2 topBarTextPos = new Vector2(314 - topBarTextSize.X, 5);
 
                 // Offset text to left if there is close button
-                if (scr.SmallTopButton != Screen.SmallTopButtonType.None)
+                if (scr.SmallTopButton != Screen.SmallTopButtonType.NoButton)
                     topBarTextPos.X -= 48;
-                if (scr.SmallTopButton2 != Screen.SmallTopButtonType.None)
+                if (scr.SmallTopButton2 != Screen.SmallTopButtonType.NoButton)
                     topBarTextPos.X -= 320 - 268;
 
                 Engine.Fonts.DrawString(spriteBatch, topBarTextFontType, topBarText, topBarTextPos, alpha, 0, Engine.GetGrayFontColor());
@@ -278,7 +278,7 @@ namespace RalreNor.Screens.Components
             if (pressed)
                 btnPos += new Vector2(0, 2);
 
-            if (buttonType != Screen.SmallTopButtonType.None)
+            if (buttonType != Screen.SmallTopButtonType.NoButton)
             {
                 if (pressed == false)
                 {

@@ -149,9 +149,9 @@ namespace RalreNor.Screens.Components
 
         public void TouchPressed(Vector2 screenTouchPos)
         {
-            pressed1 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn1Pos) && Container.SelectedBig.TopButton != Screen.TopButtonType.None;
-            pressed2 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn2Pos) && Container.SelectedBig.TopButton2 != Screen.TopButtonType.None;
-            pressed3 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btnLeftPos) && Container.SelectedBig.TopButtonLeft != Screen.TopButtonType.None;
+            pressed1 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn1Pos) && Container.SelectedBig.TopButton != Screen.TopButtonType.NoButton;
+            pressed2 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btn2Pos) && Container.SelectedBig.TopButton2 != Screen.TopButtonType.NoButton;
+            pressed3 = Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, btnLeftPos) && Container.SelectedBig.TopButtonLeft != Screen.TopButtonType.NoButton;
 
             if (pressed1)
             {
@@ -228,7 +228,7 @@ namespace RalreNor.Screens.Components
         {
             Screen scr = Container.SelectedBig;
 
-            if (buttonType == Screen.TopButtonType.None)
+            if (buttonType == Screen.TopButtonType.NoButton)
             {
                 return;
             }
@@ -329,7 +329,7 @@ namespace RalreNor.Screens.Components
 
         private void DrawEachButtonBackground(SpriteBatch spriteBatch, float lastAlpha, float newAlpha, Screen.TopButtonType lastButtonType, Screen.TopButtonType newButtonType, Vector2 btnPos, bool pressed)
         {
-            if (lastButtonType != Screen.TopButtonType.None && newButtonType != Screen.TopButtonType.None)
+            if (lastButtonType != Screen.TopButtonType.NoButton && newButtonType != Screen.TopButtonType.NoButton)
             {
                 DrawBtnBackground(spriteBatch, 1.0f, lastButtonType, btnPos, pressed);
             }
@@ -356,7 +356,7 @@ namespace RalreNor.Screens.Components
                 _alpha = 0.7f;
             }
 
-            if (buttonType != Screen.TopButtonType.None)
+            if (buttonType != Screen.TopButtonType.NoButton)
             {
                 if (!pressed)
                 {
@@ -392,7 +392,7 @@ namespace RalreNor.Screens.Components
             {
                 //nic
             }
-            else if (scr.TopButtonLeft != Screen.TopButtonType.None) //nápis vlevo
+            else if (scr.TopButtonLeft != Screen.TopButtonType.NoButton) //nápis vlevo
             {
                 //nic
             }
@@ -403,11 +403,11 @@ namespace RalreNor.Screens.Components
             else //normální nápis
             {
                 int hiddenX = 0;
-                if (scr.TopButton != Screen.TopButtonType.None)
+                if (scr.TopButton != Screen.TopButtonType.NoButton)
                 {
                     hiddenX = 61;
                 }
-                if (scr.TopButton2 != Screen.TopButtonType.None)
+                if (scr.TopButton2 != Screen.TopButtonType.NoButton)
                 {
                     hiddenX += 67;
                 }
@@ -449,7 +449,7 @@ namespace RalreNor.Screens.Components
                 btnPos += new Vector2(0.0f, 2.0f);
             }
 
-            if (buttonType != Screen.TopButtonType.None)
+            if (buttonType != Screen.TopButtonType.NoButton)
             {
                 if (!pressed)
                 {

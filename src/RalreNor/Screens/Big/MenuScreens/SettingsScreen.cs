@@ -145,7 +145,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
                 if (si.Title == "password_protect")
                 {
-                    if (Engine.AppCurrentState == Engine.AppState.Demo)
+                    if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                     {
                         base.MoveToScreen(Container.Type.Upgrade, null);
                         return;
@@ -154,7 +154,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
                 if (si.Title == "fast_access_feature")
                 {
-                    if (Engine.AppCurrentState == Engine.AppState.Demo)
+                    if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                     {
                         base.MoveToScreen(Container.Type.Upgrade, null);
                         return;

@@ -128,7 +128,7 @@ namespace RalreNor.Screens.Components.Keyboards
 		public static void DrawQwertyButtons(SpriteBatch spriteBatch, float alpha, 
 			ref Texture2D txSmallPressedButton, ref Texture2D txSmallButton, int[,] btnWidths,
 			List<string[]> layoutScreen, Rectangle[,] btnRectangles, Rectangle[,] pressedRectangles,
-			Point? pressedPoint, bool drawLastTwoButtons)
+			Point? pressedPoint, bool drawLastTwoButtons = true)
 		{
 			for (int r = 0; r < layoutScreen.Count; r++)
 			{

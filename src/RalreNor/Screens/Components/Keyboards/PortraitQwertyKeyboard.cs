@@ -141,7 +141,7 @@ namespace RalreNor.Screens.Components.Keyboards
 
         public void TouchPressed(Vector2 touch)
         {
-            bool noLastItem = (Engine.SelectedLayout == Engine.LayoutKeyboardType.Qwerty || 
+            bool noLastItem = (Engine.SelectedLayout == Engine.LayoutKeyboardType.QwertY || 
                                Engine.SelectedLayout == Engine.LayoutKeyboardType.QwertZ);
 
             Vector2 pos = touch / Engine.Scale;

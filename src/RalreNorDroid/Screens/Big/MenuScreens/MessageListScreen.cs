@@ -62,7 +62,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         protected override void OnNavigated(bool firstNavigation)
         {
-            TopButton2 = Engine.AllowDelete ? TopButtonType.Delete : TopButtonType.None;
+            TopButton2 = Engine.AllowDelete ? TopButtonType.Remove : TopButtonType.NoButton;
             RefreshScreen();
             base.OnNavigated(firstNavigation);
         }
@@ -181,7 +181,7 @@ namespace RalreNor.Screens.Big.MenuScreens
             tempItems = new List<AbsButtonItem>(); //initialize temp list with correct order
             int count = msgList.Count;
 
-            if (limitCountBySilver && Engine.AppCurrentState == KoalaState.Silver)
+            if (limitCountBySilver && Engine.AppCurrentState == Engine.AppEditionType.Silver)
             {
                 count = Math.Min(count, 3);
             }
@@ -225,7 +225,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                     {
                         SMSMessage tempMessage = (SMSMessage)items[i].Tag;
                         //refresh item background and shadow
-                        ((DoubleButtonItem)items[i]).SetBackgroundType(tempMessage.IsRead ? DoubleButtonItem.BackgroundType.Blue : DoubleButtonItem.BackgroundType.LightBlue);
+                        ((DoubleButtonItem)items[i]).SetBackgroundType(tempMessage.IsRead ? DoubleButtonItem.BackgroundType.Blue : DoubleButtonItem.BackgroundType.Red);
                     }
                 }
             }
@@ -233,7 +233,7 @@ namespace RalreNor.Screens.Big.MenuScreens
             lock (tempLock)
             {
                 //add "get more" button if not all messages displayed
-                if (Engine.AppCurrentState == KoalaState.Silver && AllItemsCount < (int)e.Result)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver && AllItemsCount < (int)e.Result)
                 {
                     categories.Add(tempItems.Count, Lang.Get("other"));
                     DoubleButtonItem getMore = new DoubleButtonItem(DoubleButtonItem.Type.Settings, Lang.Get("gold_activate"), Operations.FormatMessageCount((int)e.Result - AllItemsCount), "", "", null, DoubleButtonItem.BackgroundType.Blue);

@@ -536,7 +536,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
                         chineseSelectedIndex = 0;
                     }
 
-                    if (lastIndex == 11 && this.layout.Type == LayoutType.Japan)
+                    if (lastIndex == 11 && this.layout.Type == LayoutType.ABC)
                     {
                         ShiftActive = !ShiftActive;
                         LoadKeyboardLayout();
@@ -548,7 +548,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 
                         if (lastIndex == 9)//emoji button
                         {
-                            if (layout.Type == LayoutType.Japan || layout.Type == LayoutType.Numbers)
+                            if (layout.Type == LayoutType.ABC || layout.Type == LayoutType.Numbers)
                             {
                                 if (activeLetters.Count > 0)
                                 {
@@ -724,7 +724,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
             activeFlickLetterIndex = selectionIndex;
 
             string str = layoutScreen[layoutScrIndex].GroupOfLetters[selectionIndex];
-            if (this.layout.Type == LayoutType.Japan)
+            if (this.layout.Type == LayoutType.ABC)
             {
                 if (lastInsertedShift)
                 {
@@ -1296,7 +1296,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
         private void DrawLetter(SpriteBatch spriteBatch, int index, int letterIndex, Vector2 basePos)
         {
             string letter = layoutScreen[index].GroupOfLetters[letterIndex];
-            if (this.layout.Type == LayoutType.Japan)
+            if (this.layout.Type == LayoutType.ABC)
             {
                 if (lastInsertedShift)
                 {
@@ -1326,7 +1326,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 
             GetBasePosAndColor(rect, pressedState, out fontColor, out basePos);
 
-            if (this.layout.Type == LayoutType.Japan)
+            if (this.layout.Type == LayoutType.ABC)
             {
                 if (index == 11)
                 {
@@ -1363,7 +1363,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
                     fontSize = new Vector2(0.7f);
                 }
 
-                if (layout.Type == LayoutType.Japan)
+                if (layout.Type == LayoutType.ABC)
                 {
                     if (index != 9 && index != 11)
                     {
@@ -1372,7 +1372,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
                 }
 
                 string drawTarget = layoutScreen[index].Label;
-                if (layout.Type == LayoutType.Japan)
+                if (layout.Type == LayoutType.ABC)
                 {
                     if (lastInsertedShift)
                     {
@@ -1450,7 +1450,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 
             if (pressedState == false)
             {
-                if (layout.Type == LayoutType.Japan)
+                if (layout.Type == LayoutType.ABC)
                 {
                     if (index == 11)
                     {
@@ -1577,7 +1577,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
                 p2 = "カ";
                 p3 = "A1";
             }
-            else if (layout.Type == LayoutType.Japan)
+            else if (layout.Type == LayoutType.ABC)
             {
                 p1 = "あカ";
                 p2 = "A";

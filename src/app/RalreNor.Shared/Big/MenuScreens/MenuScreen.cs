@@ -404,7 +404,7 @@ namespace RalreNor.Screens.Big.MenuScreens
             if (Container.GetTypeFromScreenID(ID) == Container.Type.SentMessages ||
                 Container.GetTypeFromScreenID(ID) == Container.Type.ReceivedMessages)
             {
-                if (Engine.AppCurrentState == Engine.AppState.Free && item.DrawExtraWideShadow)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver && item.DrawExtraWideShadow)
                 {
                     MoveToScreen(Container.Type.Upgrade, null);
                     return;
@@ -414,14 +414,14 @@ namespace RalreNor.Screens.Big.MenuScreens
             // subscription is needed for calls
             if (Container.GetTypeFromScreenID(ID) == Container.Type.AllCalls)
             {
-                if (Engine.AppCurrentState == Engine.AppState.Free && item.DrawExtraWideShadow)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver && item.DrawExtraWideShadow)
                 {
                     MoveToScreen(Container.Type.Upgrade, null);
                     return;
                 }
             }
 
-            if (nextScreenType == Container.Type.None)
+            if (nextScreenType == Container.Type.Empty)
             {
                 return;
             }
@@ -444,7 +444,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                 }
             }
             
-            if (nextScreenType != Container.Type.None)
+            if (nextScreenType != Container.Type.Empty)
             {
                 if (Container.GetTypeFromScreenID(ID) == Container.Type.MessagesList && Container.BigScreens.ContainsKey(Container.GetID(nextScreenType)))
                 {
@@ -471,7 +471,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         protected void PressedItemLogic(AbsButtonItem item, Container.Type nextScreenType)
         {
-            if (nextScreenType == Container.Type.None)
+            if (nextScreenType == Container.Type.Empty)
             {
                 return;
             }
@@ -489,7 +489,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
             if (ID == Container.GetID(Container.Type.MainMenu) || ID == Container.GetID(Container.Type.MenuDirect))
             {
-                if (Engine.AppCurrentState == Engine.AppState.Free)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                 {
                     if (nextScreenID == Container.GetID(Container.Type.Camera) ||
                         nextScreenID == Container.GetID(Container.Type.Gallery) ||

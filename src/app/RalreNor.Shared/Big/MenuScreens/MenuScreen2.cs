@@ -52,7 +52,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                 categories = new Dictionary<int, string>();
 
                 // add categories
-                if (Engine.AppCurrentState == Engine.AppState.Free)
+                if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
                 {
                     categories.Add(3, Engine.Lang.Get("other"));
                     categories.Add(5, Engine.Lang.Get("features"));

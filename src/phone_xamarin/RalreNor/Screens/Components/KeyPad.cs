@@ -11,7 +11,6 @@ using RalreNor.Helpers;
 using RalreNor.Screens.Components.Keyboards;
 using RalreNor.Screens.Components.Keyboards.Japan;
 using RalreNor.Screens.Small.Generic;
-using Xamarin.InAppBilling.Utilities;
 using RalreNor.AndroidHelpers;
 using RalreNor.AndroidHelpers.Listeners;
 using RalreNor.DataLayer;
@@ -299,7 +298,7 @@ namespace RalreNor.Screens.Components
             DrawMenuButton(spriteBatch, keyPos);
             DrawRedButton(spriteBatch, keyPos);
 
-            if (Container.SelectedSmall.KeypadType == Screen.KeyType.Numeric)
+            if (Container.SelectedSmall.KeypadType == Screen.KeyType.NumericKeypad)
                 DrawNumericButtons(spriteBatch);
             else
                 Engine.TextKeyboardObject.Draw(spriteBatch, keyPos);
@@ -321,13 +320,13 @@ namespace RalreNor.Screens.Components
                     }
                 }
             }
-            Container.DrawBackroundOnRectangle(spriteBatch, bg, opacity: 1f, darkAmount: 0.0f, fillTotal: false);
+            Container.DrawBackroundOnRectangle(spriteBatch, bg, 1f, 0.0f, false);
         }
 
         private Point GetSOSButtonIndex()
         {
             Point sosIndex = new Point(2, 3);
-            if (Engine.SOSButtonPos == Engine.SOSButtonPosition.Left)
+            if (Engine.SOSButtonPos == Engine.SOSButtonPosType.Left)
             {
                 sosIndex = new Point(0, 3);
             }
@@ -555,7 +554,7 @@ namespace RalreNor.Screens.Components
             }
             else if (greenState == GreenStateType.Favs)
             {
-                if (Engine.MainScreen == Engine.MainScreenType.MainScreen || Activity1.IS_JAPAN)
+                if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
                 {
                     if (!greenPressed)
                         Engine.Sprites.Draw(spriteBatch, ref txGreenFavs, pos);
@@ -720,7 +719,7 @@ namespace RalreNor.Screens.Components
             {
                 Engine.TextKeyboardObject.DeselectButtons();
             }
-            if (Container.SelectedSmall.KeypadType == Screen.KeyType.Numeric)
+            if (Container.SelectedSmall.KeypadType == Screen.KeyType.NumericKeypad)
             {
                 Engine.NumKeyboardObject.DeselectButtons();
             }
@@ -843,7 +842,7 @@ namespace RalreNor.Screens.Components
                     bool isMenuDirectOpenButExpandedScreenIsVisible = Engine.MainScreen == Engine.MainScreenType.MenuDirect
                         && Container.SelectedBig.ID == Container.GetID(Container.Type.MenuDirect)
                         && Container.anim.State == Animator.StateType.BigScreen;
-                    bool isDefaultScreenOpenAndMenuIsClosed = Engine.MainScreen == Engine.MainScreenType.MainScreen
+                    bool isDefaultScreenOpenAndMenuIsClosed = Engine.MainScreen == Engine.MainScreenType.Keypad
                         && Container.SelectedSmall.ID == Container.GetID(Container.Type.SmallDefault)
                         && Container.anim.State == Animator.StateType.SmallScreen;
                     if (isMenuDirectOpenButExpandedScreenIsVisible || isDefaultScreenOpenAndMenuIsClosed)
@@ -915,7 +914,7 @@ namespace RalreNor.Screens.Components
                 }
             }
             //keypad buttons
-            if (Container.SelectedSmall.KeypadType == Screen.KeyType.Numeric)
+            if (Container.SelectedSmall.KeypadType == Screen.KeyType.NumericKeypad)
             {
                 TouchPressedOnNumericKeyboard(touch);
             }
@@ -1078,7 +1077,7 @@ namespace RalreNor.Screens.Components
                     RedPressed();
             }
 
-            if (Container.SelectedSmall.KeypadType == Screen.KeyType.Numeric)
+            if (Container.SelectedSmall.KeypadType == Screen.KeyType.NumericKeypad)
                 TouchConfirmedOnNumericKeyboard(touch);
             else
             {
@@ -1108,7 +1107,7 @@ namespace RalreNor.Screens.Components
         public void DeactivateButtons()
         {
             TTS.TouchDeactivated();
-            if (Container.SelectedSmall.KeypadType != Screen.KeyType.Numeric)
+            if (Container.SelectedSmall.KeypadType != Screen.KeyType.NumericKeypad)
             {
                 if (Engine.SelectedTextKeyboard == Engine.TextKeyboardType.StandardPortraitQwerty)
                 {

@@ -36,7 +36,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
             drawCategorized = true;
             categories.Clear();
-            if (Engine.AppCurrentState == Engine.AppState.Demo)
+            if (Engine.AppCurrentState == Engine.AppEditionType.Gold)
             {
                 categories.Add(2 + addBonus, Engine.Lang.Get("features"));
                 int crossSiteScripting;

@@ -287,7 +287,7 @@ namespace RalreNor.Screens.Components.ButtonItems
                 }
             }
 
-            if (Engine.AppCurrentState == Engine.AppState.Home && Locked)
+            if (Engine.AppCurrentState == Engine.AppEditionType.Silver && Locked)
             {
                 float margin = 19;
                 if (!isScrollbar)
@@ -307,7 +307,7 @@ namespace RalreNor.Screens.Components.ButtonItems
 
             Color fontColor = Engine.GetFontColor();
             float titleCoef = 1f;
-            if (Engine.AppCurrentState == Engine.AppState.Home 
+            if (Engine.AppCurrentState == Engine.AppEditionType.Silver 
                 && Locked)
             {
                 if (!Engine.ContrastActive)

@@ -51,7 +51,7 @@ namespace RalreNor.Screens.Components.ButtonItems
         public bool IsOptionBox;
         private float lineHeight;
 
-        public sealed override void ActualizePosition(Vector2 newPosition, bool isScrollbar, bool isWideItem = false)
+        public sealed override void ActualizePosition(Vector2 newPosition, bool isScrollbar = false, bool isWideItem = false)
         {
             if (Engine.Lang.IsRightToLeftLanguage())
             {

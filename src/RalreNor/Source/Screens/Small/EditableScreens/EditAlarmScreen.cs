@@ -191,7 +191,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 
         public override void OnPause()
         {
-            if (Container.SelectedSmall.ID == Container.GetID(Container.Type.SmallEditAlarm) && Container.anim.State == EasingPosition.OneAnimationState.COMPLETED)
+            if (Container.SelectedSmall.ID == Container.GetID(Container.Type.SmallEditAlarm) && Container.anim.State == Animator.StateType.SmallScreen)
             {
                 SetLastKeyboardBack();
             }
@@ -200,7 +200,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 
         public override void OnResume()
         {
-            if (Container.SelectedSmall.ID == Container.GetID(Container.Type.SmallEditAlarm) && Container.anim.State == EasingPosition.OneAnimationState.COMPLETED)
+            if (Container.SelectedSmall.ID == Container.GetID(Container.Type.SmallEditAlarm) && Container.anim.State == Animator.StateType.SmallScreen)
             {
                 SetAlarmNumericKeyboard();
             }

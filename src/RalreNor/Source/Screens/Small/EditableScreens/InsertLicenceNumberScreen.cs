@@ -48,7 +48,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 
                 AndroidHelpers.AndroidPhoneUtils.GetSilverGoldInfo();
 
-                if (Engine.AppCurrentState == KPAppState.SILVER)
+                if (Engine.AppEdition == Engine.AppEditionType.Silver)
                 {
                     SilverEditionHelper.ProductPurchaseCompleted();
                 }
@@ -56,10 +56,9 @@ namespace RalreNor.Screens.Small.EditableScreens
             else
             {
                 string messageToUser = "";
-                MessageObject msgObj = new MessageObject(messageToUser, new List<string>() { "licence_verification1" }, "ok_big", "", MessageObject.ButtonType.Blue, MessageObject.ButtonType.Gray)
+                MessageObject msgObj = new MessageObject(messageToUser, new List<string>() { "licence_verification1" }, "ok_big", "", MessageObject.ButtonType.Blue, MessageObject.ButtonType.Gray, MessageObject.IconType.Warning)
                 {
                     FontType = Helpers.FontHelpers.FontHelper.Type.SmallItem,
-                    IconType = MessageObject.IconType.Warning,
                     ButtonStyle = MessageObject.ButtonStyleType.OneBigButton
                 };
                 msgObj.Title = "RalreNor";

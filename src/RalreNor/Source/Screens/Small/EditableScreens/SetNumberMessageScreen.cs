@@ -9,6 +9,7 @@ using RalreNor.Screens.Components;
 using RalreNor.DataLayer;
 using RalreNor.DataLayer.ComparableItems;
 using RalreNor.AndroidHelpers.Receivers;
+using RalreNor.AndroidHelpers;
 using RalreNor.Screens.Small.Generic;
 
 namespace RalreNor.Screens.Small.EditableScreens

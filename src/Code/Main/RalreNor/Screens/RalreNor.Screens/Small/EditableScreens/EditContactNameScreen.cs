@@ -63,11 +63,11 @@ namespace RalreNor.Screens.Small.EditableScreens
 
             if (this.ID.Contains("_Landscape"))
             {
-                Container.MoveFromBigScreen(ID, Container.Type.SmallEditNumber, ChangeToSmallEvent: ChangeToSmallEvent, tag: new Tuple<Contact, string>(contact, name));
+                Container.MoveFromBigScreen(ID, Container.Type.SmallEditNumber, changeToSmallEvent: ChangeToSmallEvent, tag: new Tuple<Contact, string>(contact, name));
             }
             else
             {
-                Container.MoveFromSmallScreen(ID, Container.Type.SmallEditNumber, SwitchSmallEvent: SwitchSmallEvent, tag: new Tuple<Contact, string>(contact, name));
+                Container.MoveFromSmallScreen(ID, Container.Type.SmallEditNumber, switchSmallEvent: SwitchSmallEvent, tag: new Tuple<Contact, string>(contact, name));
             }
         }
     }

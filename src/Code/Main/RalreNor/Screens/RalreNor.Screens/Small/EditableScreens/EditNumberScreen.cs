@@ -54,7 +54,7 @@ namespace RalreNor.Screens.Small.EditableScreens
             Container.RemoveLastScreenFromStack();
             Container.RemoveLastScreenFromStack();
 
-            Container.MoveFromSmallScreen(ID, Container.Type.ContactDetail, ChangeToBigEvent: ChangeToBigEvent, tag: newCont);
+            Container.MoveFromSmallScreen(ID, Container.Type.ContactDetail, changeToBigEvent: ChangeToBigEvent, tag: newCont);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace RalreNor.Screens.Small.Generic
 
         public virtual void PressedChooseContact(AbsButtonItem item)
         {
-            Container.MoveFromSmallScreen(this.ID, chooseContactScreenType, ChangeToBigEvent: this.ChangeToBigEvent);
+            Container.MoveFromSmallScreen(this.ID, chooseContactScreenType, changeToBigEvent: this.ChangeToBigEvent);
         }
 
         public override void PressedContactButton()
@@ -125,7 +125,7 @@ namespace RalreNor.Screens.Small.Generic
             if (item.Visible)
             {
                 KeyPad.DrawBottomBackgroundFromYPos(spriteBatch, pos);
-                item.Draw(spriteBatch, alpha: alpha, xMoveCoef: xMoveCoef);
+                item.Draw(spriteBatch, true, alpha, xMoveCoef);
             }
         }
     }
