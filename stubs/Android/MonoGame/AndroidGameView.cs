@@ -24,7 +24,7 @@ namespace Microsoft.Xna.Framework
         public AndroidGameActivity() { Current = this; }
 
         /// <summary>The game this activity runs (MonoGame's current game instance).</summary>
-        public Game Game => (Game)typeof(Game).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+        public Game Game => (Game)typeof(Game).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         /// <summary>The thread that created the activity and runs the game loop.</summary>
         public static int GameThreadId { get; private set; }
@@ -61,7 +61,22 @@ namespace Microsoft.Xna.Framework
         int touchId;
         KeyboardState lastKeys;
 
-        MonoGameAndroidGameView(Game game) : base(Android.App.Application.Context) { this.game = game; }
+        /// <summary>The fork's platform makes the view of a game as the game is constructed (when the game first
+        /// touches this class), registered as the game's View service. The phone's screen is this window: the app's
+        /// full-screen request hides Android's status bar there, so here it must not take over the desktop.</summary>
+        static MonoGameAndroidGameView()
+        {
+            var game = (Game)typeof(Game).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (game != null) For(game);
+        }
+
+        MonoGameAndroidGameView(Game game) : base(Android.App.Application.Context)
+        {
+            this.game = game;
+            if (game.Services.GetService(typeof(IGraphicsDeviceManager)) is GraphicsDeviceManager graphics)
+                graphics.PreparingDeviceSettings += (s, e) => e.GraphicsDeviceInformation.PresentationParameters.IsFullScreen = false;
+            game.Services.AddService(typeof(Android.Views.View), this);
+        }
 
         public static MonoGameAndroidGameView For(Game game) => views.GetValue(game, g => new MonoGameAndroidGameView(g));
 
@@ -91,7 +106,6 @@ namespace Microsoft.Xna.Framework
         /// <summary>Called once a frame on the game thread: reads the mouse and keys of the window.</summary>
         internal void OnFrame()
         {
-            if (!game.IsActive) return;
             var mouse = Mouse.GetState(game.Window);
             var pos = new Vector2(mouse.X, mouse.Y);
             bool down = mouse.LeftButton == ButtonState.Pressed;

@@ -86,7 +86,6 @@ namespace RalreNor
             OrientListener.InitializeSensorListener(OrientationChangedMethod);
             Instance = this;
             InitializeAndroidLayout();
-            game.Run();
 
             NavigationBarUtils.LoadSettingsFromStorage();
             NavigationBarUtils.SetNavigationBar(Engine.SystemPanel);
@@ -117,6 +116,7 @@ namespace RalreNor
             {
                 InstallShortcut();
             }
+            game.Run(); // last: on Android Run() returns at once, on DesktopGL it runs the game until the window closes
         }
 
         void LogExceptionFromMonoGame(System.Exception ex)

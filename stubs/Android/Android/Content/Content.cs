@@ -125,7 +125,8 @@ namespace Android.Content
                 new ShortcutIconResource { PackageName = context.PackageName, ResourceId = resourceId };
         }
 
-        public override string ToString() => "Intent { act=" + Action + (Component != null ? " cmp=" + Component.ClassName : "") + (Data != null ? " dat=" + Data : "") + " }";
+        public override string ToString() => "Intent { act=" + Action + (Package != null ? " pkg=" + Package : "")
+            + (Component != null ? " cmp=" + Component.ClassName : "") + (Data != null ? " dat=" + Data : "") + " }";
     }
 
     public partial class IntentFilter : Java.Lang.Object
