@@ -135,6 +135,7 @@ public static partial class MonoGameAndroidExtensions
     static readonly FieldInfo gameTimer = typeof(Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
     static bool appInitialized;
     static readonly FieldInfo accumulated = typeof(Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
+    static readonly FieldInfo previousTicks = typeof(Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
 
     extension(Game)
     {
@@ -164,7 +165,12 @@ public static partial class MonoGameAndroidExtensions
         public TimeSpan _accumulatedElapsedTime
         {
             get => (TimeSpan)accumulated.GetValue(game);
-            set => accumulated.SetValue(game, value);
+            set
+            {
+                // MonoGame 3.8.3 measures elapsed time from _previousTicks: keep it in step with a reset _gameTimer.
+                accumulated.SetValue(game, value);
+                previousTicks.SetValue(game, ((Stopwatch)gameTimer.GetValue(game)).Elapsed.Ticks);
+            }
         }
     }
 

@@ -1,0 +1,72 @@
+// The program started as the README starts it: the host (Phone) reads the manifest and starts Activity1 -> Game1 ->
+// Container in a window (run under xvfb-run). MonoGame runs one game per process, so the tests share one start.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using AndroidStandIn;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+using RalreNor.Helpers;
+using RalreNor.Screens;
+using RalreNor.Screens.Components;
+using Xunit;
+
+namespace RalreNor.Tests
+{
+    public sealed class StartedPhone : IDisposable
+    {
+        public readonly Phone Phone;
+
+        public StartedPhone()
+        {
+            Device.DataDir = Directory.CreateTempSubdirectory("ralrenor-start").FullName;
+            typeof(IsolatedStorageSettings).GetField("applicationSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // a phone on which the tutorial was seen and the keypad home screen chosen (setting main_screen, item 0)
+            IsoStorage.Save("Engine.ShowIntroTutorial", "shown");
+            IsoStorage.Save("app_settings", IsoStorage.SerializeDictionaryToString(new Dictionary<string, string> { { "main_screen", "0" } }));
+            Phone = Phone.Start();
+        }
+
+        public void Dispose() => Phone.Stop();
+    }
+
+    [CollectionDefinition("Started phone", DisableParallelization = true)]
+    public class StartedPhoneCollection : ICollectionFixture<StartedPhone> { }
+
+    [Collection("Started phone")]
+    public class StartTests
+    {
+        readonly Phone phone;
+
+        public StartTests(StartedPhone started) { phone = started.Phone; }
+
+        static bool AtHome() => Engine.IsActivityShown && Container.anim.State == Animator.StateType.SmallScreen
+            && Container.SelectedSmall?.ID == Container.GetID(Container.Type.SmallDefault);
+
+        [Fact]
+        public void StartsOnTheHomeScreen()
+        {
+            Assert.True(phone.PumpUntil(AtHome, 60000), phone.Crash?.ToString() ?? "no home screen");
+        }
+
+        [Fact]
+        public void MenuKeyOpensTheMainMenuAndBackReturnsHome()
+        {
+            Assert.True(phone.PumpUntil(AtHome, 60000), phone.Crash?.ToString() ?? "no home screen");
+            var menuKey = new Vector2(160, KeyPad.keyPos + 30) * Engine.Scale
+                + new Vector2(0, Engine.NotifPanel == Engine.NotifPanelType.Shown ? Device.StatusBarHeight : 0);
+
+            MonoGameAndroidGameView.Touch(9, TouchLocationState.Pressed, menuKey);
+            phone.PumpUntil(() => false, 200);
+            MonoGameAndroidGameView.Touch(9, TouchLocationState.Released, menuKey);
+
+            Assert.True(phone.PumpUntil(() => Container.anim.State == Animator.StateType.BigScreen
+                && Container.SelectedBig.ID == Container.GetID(Container.Type.MainMenu), 10000), phone.Crash?.ToString() ?? "no main menu");
+
+            MonoGameAndroidGameView.RaiseBackButton();
+
+            Assert.True(phone.PumpUntil(AtHome, 10000), phone.Crash?.ToString() ?? "not back home");
+        }
+    }
+}
