@@ -29,6 +29,35 @@ namespace RalreNor.Tests
         }
 
         public void Dispose() => Phone.Stop();
+
+        public bool WaitFor(Func<bool> done, int timeoutMs = 10000) => Phone.PumpUntil(done, timeoutMs);
+
+        /// <summary>A finger on the screen at a point of the app's 320-wide base layout, held for a moment.</summary>
+        public void Tap(float baseX, float baseY, int holdMs = 200)
+        {
+            var at = new Vector2(baseX, baseY) * Engine.Scale
+                + new Vector2(0, Engine.NotifPanel == Engine.NotifPanelType.Shown ? Device.StatusBarHeight : 0);
+            MonoGameAndroidGameView.Touch(++touchId, TouchLocationState.Pressed, at);
+            Phone.PumpUntil(() => false, holdMs);
+            MonoGameAndroidGameView.Touch(touchId, TouchLocationState.Released, at);
+            Phone.PumpUntil(() => false, 300);
+        }
+
+        int touchId = 100;
+
+        public static bool AtHome() => Engine.IsActivityShown && Container.anim.State == Animator.StateType.SmallScreen
+            && Container.SelectedSmall?.ID == Container.GetID(Container.Type.SmallDefault);
+
+        /// <summary>The hardware Home key (a HOME intent to the running launcher), until the home screen shows.</summary>
+        public void Home()
+        {
+            for (int i = 0; i < 3 && !WaitFor(AtHome, 1500); i++)
+            {
+                if (Container.MsgBox.IsActive()) Container.MsgBox.Hide();
+                Activities.Start(Android.App.Application.Context, new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryHome));
+            }
+            Assert.True(WaitFor(AtHome), Phone.Crash?.ToString() ?? "no home screen");
+        }
     }
 
     [CollectionDefinition("Started phone", DisableParallelization = true)]
@@ -41,8 +70,7 @@ namespace RalreNor.Tests
 
         public StartTests(StartedPhone started) { phone = started.Phone; }
 
-        static bool AtHome() => Engine.IsActivityShown && Container.anim.State == Animator.StateType.SmallScreen
-            && Container.SelectedSmall?.ID == Container.GetID(Container.Type.SmallDefault);
+        static bool AtHome() => StartedPhone.AtHome();
 
         [Fact]
         public void StartsOnTheHomeScreen()
