@@ -84,7 +84,7 @@ namespace RalreNor.Screens
         public SmallTopButtonColorType SmallColor2 = SmallTopButtonColorType.Blue;
 
         public GreenButtonType GreenButton = GreenButtonType.Favorites;
-        public MenuButtonType MenuButton = MenuButtonType.MenuDots;
+        public MenuButtonType MenuButton = MenuButtonType.Back;
 
         public bool CanDeleteChars = false;
 

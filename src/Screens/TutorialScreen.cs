@@ -75,7 +75,7 @@ namespace RalreNor.Screens
                 items[1].IconPressedEvent += PressedPrev;
             }
 
-            yItems = Engine.GetBaseHeight() - items.Count * 52 - 6;
+            yItems = Engine.GetBaseHeight() - 76 - (items.Count - 1) * 52;
             for (int i = 0; i < items.Count; i++)
             {
                 items[i].ActualizePosition(new Vector2(6, yItems + i * 52), false);

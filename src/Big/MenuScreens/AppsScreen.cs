@@ -120,7 +120,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         private void ActualizeItemPositions()
         {
-            if (editFavsItem != null)
+            if (allAppsItem != null)
             {
                 float startHeight =
                     75 +
@@ -296,7 +296,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                 }
             }
 
-            if (editFavsItem != null)
+            if (allAppsItem != null)
             {
                 editFavsItem.Draw(spriteBatch, HasScrollBar(), alpha, xMoveCoef);
                 allAppsItem.Draw(spriteBatch, HasScrollBar(), alpha, xMoveCoef);

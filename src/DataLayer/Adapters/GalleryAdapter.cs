@@ -380,6 +380,7 @@ namespace RalreNor.DataLayer
 		public void GalleryWasUpdated()
 		{
 			RefreshAdapter = true;
+			AllItemsLoaded = false;
 			try
 			{
 				string idGallery = Container.GetID(Container.Type.Gallery);

@@ -432,10 +432,12 @@ namespace RalreNor.Screens.Components
             float mp = 0;
             if (kinScroll != null)
                 mp = kinScroll.PlanMovement;
+            bool allowScroll = kinScroll == null || kinScroll.AllowScroll;
 
             kinScroll = new KineticScroll(bottomRest, contentHeight);
             kinScroll.ClickedEvent = ClickedOnKinScroll;
             kinScroll.SetPlanMovement(mp);
+            kinScroll.AllowScroll = allowScroll;
 
             // run autoscroll in next draw so that all our parameters are ok
             runAutoScrollInDraw = true;

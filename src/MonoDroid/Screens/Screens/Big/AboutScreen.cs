@@ -133,7 +133,8 @@ namespace RalreNor.Screens.Big
         }
         public override void LoadContent(ContentManager content)
         {
-            scrollableText.LoadContent(content);
+            if (scrollableText != null)
+                scrollableText.LoadContent(content);
 
             foreach (AbsButtonItem item in items)
                 item.LoadContent();

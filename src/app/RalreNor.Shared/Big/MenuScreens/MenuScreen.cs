@@ -450,6 +450,10 @@ namespace RalreNor.Screens.Big.MenuScreens
                 {
                     Container.BigScreens[Container.GetID(nextScreenType)].ResetScreen();
                 }
+                if (nextScreenType == Container.Type.Settings && Engine.PasswordProtect)
+                {
+                    nextScreenType = Container.Type.SmallTestPassword;
+                }
                 MoveToScreen(nextScreenType, item.Tag);
             }
         }

@@ -920,7 +920,7 @@ namespace RalreNor.Screens.Components
             }
             else
             {
-                if (Engine.SelectedTextKeyboard == Engine.TextKeyboardType.QWERTY)
+                if (Engine.SelectedTextKeyboard == Engine.TextKeyboardType.MultitapABC)
                 {
                     TouchPressedOnABCKeyboard(touch);
                     if (!Engine.IsVRmode)
@@ -1081,7 +1081,7 @@ namespace RalreNor.Screens.Components
                 TouchConfirmedOnNumericKeyboard(touch);
             else
             {
-                if (Engine.SelectedTextKeyboard == Engine.TextKeyboardType.QWERTY)
+                if (Engine.SelectedTextKeyboard == Engine.TextKeyboardType.MultitapABC)
                 {
                     if(Engine.IsVRmode)
                         TouchConfirmedOnABCKeyboard(touch);

@@ -100,7 +100,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         private void SetScreenTitle()
         {
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 base.Title = Engine.Lang.Get("contacts");
             }
@@ -172,7 +172,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         public override void TouchPressed(Vector2 screenTouchPosition)
         {
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 TTS.HandleTouchPressedOnItems(screenTouchPosition, new AbsButtonItem[] { item }, ref hoverItem);
             }
@@ -193,7 +193,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         public override void TouchConfirmed(Vector2 screenTouchPosition)
         {
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 TTS.HandleTouchConfirmedOnItems(screenTouchPosition, new AbsButtonItem[] { item }, ref hoverItem);
             }
@@ -247,7 +247,7 @@ namespace RalreNor.Screens.Big.MenuScreens
             // With kinetic scroll:
             ActualizeItemPositions();
 
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 TTS.UpdateItems(new AbsButtonItem[] { item }, gameTime);
             }
@@ -276,7 +276,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         /// </summary>
         private void ActualizeItemPositions()
         {
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 item.ActualizePosition(new Vector2(6, 75 + kinScroll.PlanMovement), this.HasScrollBar(), false);
             }
@@ -328,7 +328,7 @@ namespace RalreNor.Screens.Big.MenuScreens
                     // If the favorites are edited, there is no need to call (and may lead to big performance impact later)
                     if (!Container.FavAdapter.FavContactsEdited)
                     {
-                        int favCount = (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN) ? 4 : 2;
+                        int favCount = (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN) ? 4 : 2;
 
                         Container.CallAdapter.FillAllLists();
 
@@ -484,7 +484,7 @@ namespace RalreNor.Screens.Big.MenuScreens
 
         private int GetTopItemsHeight()
         {
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect || Activity1.IS_JAPAN)
+            if (Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN)
             {
                 return 60;
             }
