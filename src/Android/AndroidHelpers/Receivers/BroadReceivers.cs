@@ -64,11 +64,12 @@ namespace RalreNor.AndroidHelpers.Receivers
         }
 
         /// <summary>
-        /// The launcher's keep-alive foreground service: this build has no service class for it.
+        /// Keeps the launcher's process alive: a service in the foreground, with its icon in the status bar.
         /// </summary>
         public static void StartForegroundService()
         {
-            Android.Util.Log.Debug("BroadReceivers", "StartForegroundService: no foreground service in this build");
+            Context context = Android.App.Application.Context;
+            context.StartService(new Intent(context, typeof(KeepAliveService)));
         }
 
         /// <summary>
@@ -97,6 +98,21 @@ namespace RalreNor.AndroidHelpers.Receivers
                 if (speechRecognizer != null)
                     speechRecognizer.StopListening();
             });
+        }
+    }
+
+    [Service]
+    public class KeepAliveService : Service
+    {
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            StartForeground(1, new Notification.Builder(this).SetSmallIcon(Resource.Drawable.Notification).Build());
+            return StartCommandResult.Sticky;
+        }
+
+        public override Android.OS.IBinder OnBind(Intent intent)
+        {
+            return null;
         }
     }
 }

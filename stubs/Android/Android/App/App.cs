@@ -43,7 +43,7 @@ namespace Android.App
             return true;
         }
 
-        public void RunOnUiThread(Action action) => UiThread.Post(action);
+        public void RunOnUiThread(Action action) => UiThread.Post(() => Microsoft.Xna.Framework.MonoGameAndroidGameView.RunWhileGameHolds(action));
 
         public Permission CheckSelfPermission(string permission) => Permissions.Check(permission);
 
