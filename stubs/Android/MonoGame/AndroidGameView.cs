@@ -89,7 +89,7 @@ namespace Microsoft.Xna.Framework
 
         public void Resume() => IsRunning = true;
 
-        public static void RaiseBackButton() => UiThread.Post(() => BackButtonChanged?.Invoke());
+        public static void RaiseBackButton() => UiThread.Post(() => WhileGameHolds(() => BackButtonChanged?.Invoke()));
         public static void RaiseVolumeButton() => UiThread.Post(() => VolumeButtonPressed?.Invoke());
         public static void RaiseReloadGraphicsContent() => ReloadMyGraphicsContent?.Invoke();
         public static void RaiseWindowSurfaceChanged(int width, int height) => WindowSurfaceChanged?.Invoke(width, height);
@@ -97,10 +97,11 @@ namespace Microsoft.Xna.Framework
         /// <summary>Adds one touch to the TouchPanel and tells the game, on the UI thread (as Android's touch events come).</summary>
         public static void Touch(int id, TouchLocationState state, Vector2 position) => UiThread.Post(() =>
         {
+            if (TakenByOverlay(state, position)) return;
             var args = addTouchEvent.GetParameters().Length == 4
                 ? new object[] { id, state, position, false } : new object[] { id, state, position };
             addTouchEvent.Invoke(null, args);
-            TouchChanged?.Invoke();
+            WhileGameHolds(() => TouchChanged?.Invoke());
         });
 
         /// <summary>Called once a frame on the game thread: reads the mouse and keys of the window.</summary>
@@ -133,6 +134,7 @@ namespace Microsoft.Xna.Framework
 public static partial class MonoGameAndroidExtensions
 {
     static readonly FieldInfo gameTimer = typeof(Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+    static readonly ConditionalWeakTable<Game, Stopwatch> loopTimers = new ConditionalWeakTable<Game, Stopwatch>();
     static bool appInitialized;
     static readonly FieldInfo accumulated = typeof(Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
     static readonly FieldInfo previousTicks = typeof(Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -150,7 +152,11 @@ public static partial class MonoGameAndroidExtensions
         /// <summary>Whether the view keeps updating; the game sets it at the end of every Update.</summary>
         public bool UpdateAndroidGameView
         {
-            get => MonoGameAndroidGameView.For(game).UpdateGameView;
+            get
+            {
+                MonoGameAndroidGameView.HoldIfAsked(); // read once, at the end of the game's Update
+                return MonoGameAndroidGameView.For(game).UpdateGameView;
+            }
             set
             {
                 var view = MonoGameAndroidGameView.For(game);
@@ -160,14 +166,16 @@ public static partial class MonoGameAndroidExtensions
             }
         }
 
-        public Stopwatch _gameTimer => (Stopwatch)gameTimer.GetValue(game);
+        /// <summary>The fork's timer of a paused loop, which the app restarts from any thread. Not MonoGame's own: reset
+        /// under a running Tick, that one gives Tick a negative elapsed time, which holds the loop for as long.</summary>
+        public Stopwatch _gameTimer => loopTimers.GetValue(game, g => new Stopwatch());
 
         public TimeSpan _accumulatedElapsedTime
         {
             get => (TimeSpan)accumulated.GetValue(game);
             set
             {
-                // MonoGame 3.8.3 measures elapsed time from _previousTicks: keep it in step with a reset _gameTimer.
+                // MonoGame 3.8.3 measures elapsed time from _previousTicks: count from now.
                 accumulated.SetValue(game, value);
                 previousTicks.SetValue(game, ((Stopwatch)gameTimer.GetValue(game)).Elapsed.Ticks);
             }

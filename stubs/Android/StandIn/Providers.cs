@@ -46,7 +46,7 @@ namespace AndroidStandIn
         {
             int n;
             lock (gate) n = UpdateRows(uri, values, where, selectionArgs);
-            NotifyChanged(uri);
+            if (n > 0) NotifyChanged(uri); // Android's providers tell only of rows that changed
             return n;
         }
 
@@ -54,7 +54,7 @@ namespace AndroidStandIn
         {
             int n;
             lock (gate) n = DeleteRows(uri, where, selectionArgs);
-            NotifyChanged(uri);
+            if (n > 0) NotifyChanged(uri);
             return n;
         }
 
@@ -163,7 +163,7 @@ namespace AndroidStandIn
             lock (observers)
                 targets = observers.Where(o => o.Uri == u || u.StartsWith(o.Uri + "/", StringComparison.Ordinal) && o.Descendants
                     || o.Uri.StartsWith(u + "/", StringComparison.Ordinal)).Select(o => o.Observer).Distinct().ToList();
-            foreach (var observer in targets) UiThread.PostLater(() => observer.OnChange(false, uri));
+            foreach (var observer in targets) UiThread.OnBinderThread(() => observer.OnChange(false, uri));
         }
 
         // The contacts provider tells of every change under its authority, as Android's does.

@@ -44,7 +44,12 @@ namespace Android.Hardware
 
         public void StopPreview() { if (previewing) Device.Log("camera", "preview stopped"); previewing = false; }
 
-        public void Release() => Device.Log("camera", "released");
+        /// <summary>Frees the camera: a torch that was on goes out with it.</summary>
+        public void Release()
+        {
+            if (flashMode == Parameters.FlashModeTorch) Device.Log("camera", "flash " + Parameters.FlashModeOff);
+            Device.Log("camera", "released");
+        }
 
         public partial class Parameters : Java.Lang.Object
         {

@@ -71,7 +71,7 @@ namespace Android.Views
         protected virtual void OnDraw(Canvas canvas) { }
 
         /// <summary>A touch on this view (the host delivers touches to visible overlay views).</summary>
-        public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener?.OnTouch(this, e) ?? false;
+        public virtual bool DispatchTouchEvent(MotionEvent e) => (touchListener?.OnTouch(this, e) ?? false) || OnTouchEvent(e);
 
         /// <summary>Clicks the view, as a tap on it would.</summary>
         public void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
