@@ -3,13 +3,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AndroidStandIn;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using RalreNor.Helpers;
 using RalreNor.Screens;
+using RalreNor.Screens.Big.MenuScreens;
 using RalreNor.Screens.Components;
+using RalreNor.Screens.Components.ButtonItems;
 using Xunit;
 
 namespace RalreNor.Tests
@@ -21,6 +24,7 @@ namespace RalreNor.Tests
         public StartedPhone()
         {
             Device.DataDir = Directory.CreateTempSubdirectory("ralrenor-start").FullName;
+            File.WriteAllText(Path.Combine(Device.DataDir, "device.ini"), "imei=354122101234567\n");
             typeof(IsolatedStorageSettings).GetField("applicationSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // a phone on which the tutorial was seen and the keypad home screen chosen (setting main_screen, item 0)
             IsoStorage.Save("Engine.ShowIntroTutorial", "shown");
@@ -45,18 +49,45 @@ namespace RalreNor.Tests
 
         int touchId = 100;
 
+        /// <summary>Taps the button with this label on the menu screen shown, scrolled into view first.</summary>
+        public AbsButtonItem TapItem(string label)
+        {
+            var screen = (MenuScreen)Container.SelectedBig;
+            var items = typeof(MenuScreen).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance);
+            AbsButtonItem item = null;
+            WaitFor(() => false, 300); // laid out (a screen shown again fills its list anew)
+            Assert.True(WaitFor(() => (item = ((List<AbsButtonItem>)items.GetValue(screen)).ToArray().FirstOrDefault(i => i?.Title == label)) != null), label + " not on " + screen.ID);
+            var scroll = (KineticScroll)typeof(MenuScreen).GetField("kinScroll", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            float y = item.GetPosition().Y;
+            if (y > Engine.GetBaseHeight() - 136 || y < 75)
+            {
+                scroll.SetPlanMovement(scroll.PlanMovement - y + 120);
+                Engine.Game.ResumeGameLoop(); // as a finger's drag does: the paused loop lays the list out anew
+                WaitFor(() => item.GetPosition().Y != y, 1000);
+                WaitFor(() => false, 300);
+            }
+            Tap(item.GetPosition().X + 120, item.GetPosition().Y + 20);
+            return item;
+        }
+
         public static bool AtHome() => Engine.IsActivityShown && Container.anim.State == Animator.StateType.SmallScreen
             && Container.SelectedSmall?.ID == Container.GetID(Container.Type.SmallDefault);
 
-        /// <summary>The hardware Home key (a HOME intent to the running launcher), until the home screen shows.</summary>
+        /// <summary>The hardware Home key (a HOME intent to the running launcher; not again on the home screen, where it
+        /// opens the menu) until the home screen shows, without a dialog over it (a resume may bring the rating request).</summary>
         public void Home()
         {
-            for (int i = 0; i < 3 && !WaitFor(AtHome, 1500); i++)
+            Assert.True(WaitFor(() => Container.MsgBox != null && Engine.IsActivityShown, 60000), Phone.Crash?.ToString() ?? "not started");
+            for (int i = 0; i < 3 && !AtHome(); i++)
             {
                 if (Container.MsgBox.IsActive()) Container.MsgBox.Hide();
                 Activities.Start(Android.App.Application.Context, new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryHome));
+                WaitFor(AtHome, 3000);
             }
-            Assert.True(WaitFor(AtHome), Phone.Crash?.ToString() ?? "no home screen");
+            WaitFor(() => false, 500); // the home screen slides in
+            if (Container.MsgBox.IsActive()) Container.MsgBox.Hide();
+            Assert.True(WaitFor(() => AtHome() && !Container.MsgBox.IsActive()), Phone.Crash?.ToString() ?? "no home screen: "
+                + Container.anim.State + " " + Container.SelectedBig?.ID + " " + Container.SelectedSmall?.ID);
         }
     }
 
