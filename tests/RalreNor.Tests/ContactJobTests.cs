@@ -21,37 +21,17 @@ using Xunit;
 namespace RalreNor.Tests
 {
     [Collection("Started phone")]
-    public class ContactJobTests : IDisposable
+    public class ContactJobTests : PhoneJobTests
     {
         static readonly ContentResolver Resolver = ContentResolver.Instance;
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        readonly StartedPhone phone;
-        readonly List<string> log = new List<string>();
 
-        public ContactJobTests(StartedPhone started)
+        public ContactJobTests(StartedPhone started) : base(started)
         {
-            phone = started;
-            Device.Logged += Logged;
             Assert.True(phone.WaitFor(() => Engine.IsActivityShown, 60000), "the app did not start; " + phone.Phone.Crash);
         }
 
-        public void Dispose() => Device.Logged -= Logged;
-
-        void Logged(string tag, string message) { lock (log) log.Add("[" + tag + "] " + message); }
-
-        bool Logs(string line) { lock (log) return log.Any(l => l.StartsWith(line, StringComparison.Ordinal)); }
-
-        void WaitLogs(string line, int timeoutMs = 10000) => Assert.True(phone.WaitFor(() => Logs(line), timeoutMs), line + " not logged; " + phone.Phone.Crash);
-
-        static bool Shows(Container.Type type) => Container.anim.State == Animator.StateType.BigScreen ? Container.SelectedBig.ID == Container.GetID(type)
-            : Container.anim.State == Animator.StateType.SmallScreen && Container.SelectedSmall.ID == Container.GetID(type);
-
-        void WaitShows(Container.Type type) => Assert.True(phone.WaitFor(() => Shows(type)), type + " not shown; " + phone.Phone.Crash
-            + Container.anim.State + " " + Container.SelectedBig?.ID + " " + Container.SelectedSmall?.ID + " dialog " + Dialog()?.Title);
-
         static List<AbsButtonItem> Items() => ((List<AbsButtonItem>)typeof(MenuScreen).GetField("items", Private).GetValue(Container.SelectedBig)).ToList();
-
-        void TapItem(string label) => phone.TapItem(label);
 
         // the green key, and a key of the keypad under it (column 0-2, row 0-3)
         void Green() => phone.Tap(55, KeyPad.keyPos + 30);

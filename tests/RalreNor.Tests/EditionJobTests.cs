@@ -21,30 +21,11 @@ using Xunit;
 namespace RalreNor.Tests
 {
     [Collection("Started phone")]
-    public class EditionJobTests : IDisposable
+    public class EditionJobTests : PhoneJobTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        readonly StartedPhone phone;
-        readonly List<string> log = new List<string>();
 
-        public EditionJobTests(StartedPhone started)
-        {
-            phone = started;
-            Device.Logged += Logged;
-        }
-
-        public void Dispose() => Device.Logged -= Logged;
-
-        void Logged(string tag, string message) { lock (log) log.Add("[" + tag + "] " + message); }
-
-        bool Logs(string start) { lock (log) return log.Any(l => l.StartsWith(start, StringComparison.Ordinal)); }
-
-        static bool Shows(Container.Type type) => Container.anim.State == Animator.StateType.BigScreen ? Container.SelectedBig.ID == Container.GetID(type)
-            : Container.anim.State == Animator.StateType.SmallScreen && Container.SelectedSmall.ID == Container.GetID(type);
-
-        void WaitShows(Container.Type type, int ms = 10000) => Assert.True(phone.WaitFor(() => Shows(type), ms), type + " not shown; " + phone.Phone.Crash);
-
-        void TapItem(string label) => phone.TapItem(label);
+        public EditionJobTests(StartedPhone started) : base(started) { }
 
         /// <summary>Menu key, "settings", then the item.</summary>
         void OpenFromSettings(string item)

@@ -16,51 +16,31 @@ using Xunit;
 namespace RalreNor.Tests
 {
     [Collection("Started phone")]
-    public class HomeJobTests : IDisposable
+    public class HomeJobTests : PhoneJobTests
     {
-        readonly StartedPhone started;
-        readonly List<string> log = new List<string>();
+        public HomeJobTests(StartedPhone started) : base(started) { }
 
-        public HomeJobTests(StartedPhone started)
-        {
-            this.started = started;
-            Device.Logged += Logged;
-        }
-
-        public void Dispose() => Device.Logged -= Logged;
-
-        void Logged(string tag, string message) { lock (log) log.Add("[" + tag + "] " + message); }
-
-        bool Logs(string line) { lock (log) return log.Any(l => l.StartsWith(line, StringComparison.Ordinal)); }
-
-        static bool Shows(Container.Type type) => Container.anim.State == Animator.StateType.BigScreen ? Container.SelectedBig.ID == Container.GetID(type)
-            : Container.anim.State == Animator.StateType.SmallScreen && Container.SelectedSmall.ID == Container.GetID(type);
-
-        void WaitShows(Container.Type type) => Assert.True(started.WaitFor(() => Shows(type)), type + " not shown; " + started.Phone.Crash);
-
-        void Home() => started.Home();
+        void Home() => phone.Home();
 
         /// <summary>Taps the clock or the date of the home screen (its touch regions).</summary>
         void TapHome(string region, int holdMs = 200)
         {
             var at = ((Rectangle)Container.SelectedSmall.GetType().GetField(region, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Container.SelectedSmall)).Center;
-            started.Tap(at.X, at.Y, holdMs);
+            phone.Tap(at.X, at.Y, holdMs);
         }
-
-        AbsButtonItem TapItem(string label) => started.TapItem(label);
 
         /// <summary>Menu key, "settings", the setting, then the option (keys of the language file, or the option's label).</summary>
         void ChooseSetting(string setting, string option, bool isLabel = false)
         {
             Home();
-            started.Tap(160, KeyPad.keyPos + 30);
+            phone.Tap(160, KeyPad.keyPos + 30);
             WaitShows(Container.Type.MainMenu);
             TapItem(Engine.Lang.Get("settings"));
             WaitShows(Container.Type.Settings);
             TapItem(Engine.Lang.Get(setting));
             WaitShows(Container.Type.SettingsDetail);
             var item = (SmallButtonItem)TapItem(isLabel ? option : Engine.Lang.Get(option));
-            Assert.True(started.WaitFor(() => item.ItemType == SmallButtonItem.Type.Checked), option + " not chosen");
+            Assert.True(phone.WaitFor(() => item.ItemType == SmallButtonItem.Type.Checked), option + " not chosen");
         }
 
         /// <summary>Waits for the dialog with this title (behind any other dialog, which is closed) and taps a button of it.</summary>
@@ -68,15 +48,15 @@ namespace RalreNor.Tests
         {
             var box = Container.MsgBox;
             MessageObject Shown() => box.IsActive() ? (MessageObject)typeof(MessageBox).GetField("item", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box) : null;
-            Assert.True(started.WaitFor(() =>
+            Assert.True(phone.WaitFor(() =>
             {
                 if (Shown() != null && Shown().Title != Engine.Lang.Get(titleId)) box.Hide();
                 return Shown()?.Title == Engine.Lang.Get(titleId) && Container.MsgBox.IsActive();
             }), titleId + " not shown");
-            started.WaitFor(() => false, 500);
+            phone.WaitFor(() => false, 500);
             var at = (Vector2)typeof(MessageBox).GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-            started.Tap(at.X + 40, at.Y + 20);
-            Assert.True(started.WaitFor(() => Shown()?.Title != Engine.Lang.Get(titleId)));
+            phone.Tap(at.X + 40, at.Y + 20);
+            Assert.True(phone.WaitFor(() => Shown()?.Title != Engine.Lang.Get(titleId)));
         }
 
         static void HomeIntent() => Activities.Start(Android.App.Application.Context,
@@ -104,12 +84,12 @@ namespace RalreNor.Tests
 
             foreach (var next in new[] { Container.Type.Tutorial2, Container.Type.Tutorial3 })
             {
-                started.Tap(100, Engine.GetBaseHeight() - 76 - (next == Container.Type.Tutorial2 ? 0 : 52) + 20);
+                phone.Tap(100, Engine.GetBaseHeight() - 76 - (next == Container.Type.Tutorial2 ? 0 : 52) + 20);
                 WaitShows(next);
             }
-            started.Tap(100, Engine.GetBaseHeight() - 76 - 52 + 20);
+            phone.Tap(100, Engine.GetBaseHeight() - 76 - 52 + 20);
 
-            Assert.True(started.WaitFor(StartedPhone.AtHome));
+            Assert.True(phone.WaitFor(StartedPhone.AtHome));
             Assert.False(Engine.ShowIntroTutorial());
         }
 
@@ -119,7 +99,7 @@ namespace RalreNor.Tests
             IsoStorage.Save("AlarmManager_hour", "6");
             IsoStorage.Save("AlarmManager_minute", "45");
             Home();
-            started.Tap(160, KeyPad.keyPos + 30);
+            phone.Tap(160, KeyPad.keyPos + 30);
             Home();
 
             // the clock (centre, above the date), held until it is read aloud
@@ -137,7 +117,7 @@ namespace RalreNor.Tests
         public void MenuKeyItemsOpenFeaturesAndTheMenuHomeScreenHasAKeypadKey()
         {
             Home();
-            started.Tap(160, KeyPad.keyPos + 30);
+            phone.Tap(160, KeyPad.keyPos + 30);
             WaitShows(Container.Type.MainMenu);
             TapItem(Engine.Lang.Get("calls"));
             WaitShows(Container.Type.AllCalls);
@@ -147,7 +127,7 @@ namespace RalreNor.Tests
             {
                 HomeIntent();
                 WaitShows(Container.Type.MenuDirect);
-                started.Tap(160, KeyPad.keyPos + 30);
+                phone.Tap(160, KeyPad.keyPos + 30);
                 WaitShows(Container.Type.SmallDialNumber);
             }
             finally
@@ -161,19 +141,19 @@ namespace RalreNor.Tests
         public void ClosedMessageLeavesABannerThatOpensItOrIsDismissed()
         {
             Home();
-            started.Phone.Command("sms +421900300001 Banner one");
+            phone.Phone.Command("sms +421900300001 Banner one");
             TapDialogButton("msg_received", "btnPosRight");
-            Assert.True(started.WaitFor(() => Container.NotifAdapter.GetLastNotification()?.MessageObject.Text == "Banner one"));
-            started.Tap(120, 20);
+            Assert.True(phone.WaitFor(() => Container.NotifAdapter.GetLastNotification()?.MessageObject.Text == "Banner one"));
+            phone.Tap(120, 20);
             WaitShows(Container.Type.MessageDetail);
             Assert.Equal("Banner one", ((RalreNor.DataLayer.ComparableItems.SMSMessage)Container.SelectedBig.Tag).Text);
 
             Home();
-            started.Phone.Command("sms +421900300002 Banner two");
+            phone.Phone.Command("sms +421900300002 Banner two");
             TapDialogButton("msg_received", "btnPosRight");
-            Assert.True(started.WaitFor(() => Container.NotifAdapter.GetLastNotification()?.MessageObject.Text == "Banner two"));
-            started.Tap(300, 20);
-            Assert.True(started.WaitFor(() => !Container.NotifAdapter.Notifications.Any(n => n.MessageObject.Text == "Banner two")));
+            Assert.True(phone.WaitFor(() => Container.NotifAdapter.GetLastNotification()?.MessageObject.Text == "Banner two"));
+            phone.Tap(300, 20);
+            Assert.True(phone.WaitFor(() => !Container.NotifAdapter.Notifications.Any(n => n.MessageObject.Text == "Banner two")));
             Assert.True(StartedPhone.AtHome());
         }
 
@@ -230,11 +210,11 @@ namespace RalreNor.Tests
             {
                 WaitShows(Container.Type.Gallery);
                 var rects = (List<Rectangle>)typeof(RalreNor.Screens.Big.GalleryScreen).GetField("photoRectangles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Container.SelectedBig);
-                Assert.True(started.WaitFor(() => Container.GalAdapter.GalleryItems.FirstOrDefault()?.ImageURI == photo && rects.Count > 0));
-                started.WaitFor(() => false, 500);
-                started.Tap(rects[0].Center.X, rects[0].Center.Y);
+                Assert.True(phone.WaitFor(() => Container.GalAdapter.GalleryItems.FirstOrDefault()?.ImageURI == photo && rects.Count > 0));
+                phone.WaitFor(() => false, 500);
+                phone.Tap(rects[0].Center.X, rects[0].Center.Y);
                 WaitShows(Container.Type.SettingsDetail);
-                Assert.True(started.WaitFor(() => Engine.BGImage.BackgroundImage != null && !Engine.BGImage.IsImageLoading));
+                Assert.True(phone.WaitFor(() => Engine.BGImage.BackgroundImage != null && !Engine.BGImage.IsImageLoading));
                 Assert.Equal(Engine.ThemeType.CustomBackground, Engine.Theme);
             }
             finally
@@ -275,27 +255,27 @@ namespace RalreNor.Tests
             {
                 WaitShows(Container.Type.SmallSetNewPassword);
                 float letters = KeyPad.keyPos + 93;
-                started.Tap(160, letters); // a
-                started.Tap(266, letters); // d
-                started.WaitFor(() => false, 1200);
-                started.Tap(53, KeyPad.keyPos + 30);
+                phone.Tap(160, letters); // a
+                phone.Tap(266, letters); // d
+                phone.WaitFor(() => false, 1200);
+                phone.Tap(53, KeyPad.keyPos + 30);
                 WaitShows(Container.Type.Settings);
                 Assert.True(Logs("[toast] " + Engine.Lang.Get("password_was_set")));
 
                 Home();
-                started.Tap(160, KeyPad.keyPos + 30);
+                phone.Tap(160, KeyPad.keyPos + 30);
                 WaitShows(Container.Type.MainMenu);
                 TapItem(Engine.Lang.Get("settings"));
                 WaitShows(Container.Type.SmallTestPassword);
-                started.Tap(160, letters);
-                started.WaitFor(() => false, 1200);
-                started.Tap(53, KeyPad.keyPos + 30);
-                Assert.True(started.WaitFor(() => Logs("[toast] " + Engine.Lang.Get("password_wrong"))));
+                phone.Tap(160, letters);
+                phone.WaitFor(() => false, 1200);
+                phone.Tap(53, KeyPad.keyPos + 30);
+                Assert.True(phone.WaitFor(() => Logs("[toast] " + Engine.Lang.Get("password_wrong"))));
                 Assert.True(Shows(Container.Type.SmallTestPassword));
-                started.Tap(160, letters);
-                started.Tap(266, letters);
-                started.WaitFor(() => false, 1200);
-                started.Tap(53, KeyPad.keyPos + 30);
+                phone.Tap(160, letters);
+                phone.Tap(266, letters);
+                phone.WaitFor(() => false, 1200);
+                phone.Tap(53, KeyPad.keyPos + 30);
                 WaitShows(Container.Type.Settings);
             }
             finally
@@ -334,7 +314,7 @@ namespace RalreNor.Tests
             Home();
             string deviceLog = System.IO.File.ReadAllText(System.IO.Path.Combine(Device.DataDir, "device.log"));
             Assert.Contains("[service] KeepAliveService runs in the foreground", deviceLog);
-            Assert.True(started.WaitFor(() => Container.CallAdapter.AllCallsList != null && Container.MsgAdapter.InboxList != null && Container.MsgAdapter.SentList != null));
+            Assert.True(phone.WaitFor(() => Container.CallAdapter.AllCallsList != null && Container.MsgAdapter.InboxList != null && Container.MsgAdapter.SentList != null));
         }
 
         [Fact]
@@ -351,17 +331,17 @@ namespace RalreNor.Tests
         public void HomeKeyGoesHomeOpensTheMenuThereAndBackToSystemAsksForALauncher()
         {
             Home();
-            started.Tap(160, KeyPad.keyPos + 30);
+            phone.Tap(160, KeyPad.keyPos + 30);
             WaitShows(Container.Type.MainMenu);
             HomeIntent();
-            Assert.True(started.WaitFor(StartedPhone.AtHome));
+            Assert.True(phone.WaitFor(StartedPhone.AtHome));
             HomeIntent();
             WaitShows(Container.Type.MainMenu);
 
             TapItem(Engine.Lang.Get("settings"));
             WaitShows(Container.Type.Settings);
             TapItem(Engine.Lang.Get("back_to_system"));
-            Assert.True(started.WaitFor(() => Logs("[phone] Android asks which home screen to use: RalreNor.Activity1, RalreNor.FakeHomeActivity")), string.Join("\n", log));
+            Assert.True(phone.WaitFor(() => Logs("[phone] Android asks which home screen to use: RalreNor.Activity1, RalreNor.FakeHomeActivity")), string.Join("\n", log));
             Assert.Equal(Android.Content.PM.ComponentEnabledState.Disabled, Android.Content.PM.PackageManager.Instance.GetComponentEnabledSetting(
                 new Android.Content.ComponentName(Device.PackageName, "RalreNor.FakeHomeActivity")));
         }

@@ -23,35 +23,16 @@ using Xunit;
 namespace RalreNor.Tests
 {
     [Collection("Started phone")]
-    public class MediaJobTests : IDisposable
+    public class MediaJobTests : PhoneJobTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        readonly StartedPhone phone;
-        readonly List<string> log = new List<string>();
 
-        public MediaJobTests(StartedPhone started)
+        public MediaJobTests(StartedPhone started) : base(started)
         {
-            phone = started;
-            Device.Logged += Logged;
             if (!Engine.IsActivityShown) phone.WaitFor(() => Engine.IsActivityShown, 60000);
         }
 
-        public void Dispose() => Device.Logged -= Logged;
-
-        void Logged(string tag, string message) { lock (log) log.Add("[" + tag + "] " + message); }
-
-        string Logs(string line) { lock (log) return log.LastOrDefault(l => l.StartsWith(line, StringComparison.Ordinal)); }
-
-        void WaitLogs(string line) => Assert.True(phone.WaitFor(() => Logs(line) != null), line + " not logged; " + phone.Phone.Crash);
-
-        static bool Shows(Container.Type type) => Container.anim.State == Animator.StateType.BigScreen ? Container.SelectedBig.ID == Container.GetID(type)
-            : Container.anim.State == Animator.StateType.SmallScreen && Container.SelectedSmall.ID == Container.GetID(type);
-
-        void WaitShows(Container.Type type) => Assert.True(phone.WaitFor(() => Shows(type)), type + " not shown; " + phone.Phone.Crash);
-
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, Private).GetValue(o);
-
-        void TapItem(string label) => phone.TapItem(label);
 
         void TapAt(AbsButtonItem item) => phone.Tap(item.GetPosition().X + 120, item.GetPosition().Y + 20);
 
@@ -175,7 +156,7 @@ namespace RalreNor.Tests
             phone.Tap(shutter.X, shutter.Y);
 
             WaitLogs("[camera] picture taken");
-            Assert.Equal(flashOn, Logs("[camera] picture taken").EndsWith(" with flash"));
+            Assert.Equal(flashOn, LastLog("[camera] picture taken").EndsWith(" with flash"));
             string photo = null;
             Assert.True(phone.WaitFor(() => (photo = Directory.GetFiles(folder, "IMG_*.jpg").Except(before).FirstOrDefault()) != null), "no photo saved");
             Assert.True(phone.WaitFor(() => InMediaStore(photo)), "photo not in the media store");
@@ -276,7 +257,7 @@ namespace RalreNor.Tests
                 var alarm = ArmAlarm();
                 Ring(alarm);
                 WaitLogs("[sound] playing");
-                Assert.EndsWith("on Alarm (looping)", Logs("[sound] playing"));
+                Assert.EndsWith("on Alarm (looping)", LastLog("[sound] playing"));
                 TapDialog("btnPosRight");
 
                 var snooze = DateTime.Today.AddHours(alarm.Hour).AddMinutes(alarm.Minute + 10);

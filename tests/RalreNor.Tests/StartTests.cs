@@ -91,6 +91,37 @@ namespace RalreNor.Tests
         }
     }
 
+    /// <summary>A group of job tests on the started phone: what the phone logs meanwhile, and the screen it shows.</summary>
+    public abstract class PhoneJobTests : IDisposable
+    {
+        protected readonly StartedPhone phone;
+        protected readonly List<string> log = new List<string>();
+
+        protected PhoneJobTests(StartedPhone started)
+        {
+            phone = started;
+            Device.Logged += Logged;
+        }
+
+        public void Dispose() => Device.Logged -= Logged;
+
+        void Logged(string tag, string message) { lock (log) log.Add("[" + tag + "] " + message); }
+
+        protected string LastLog(string start) { lock (log) return log.LastOrDefault(l => l.StartsWith(start, StringComparison.Ordinal)); }
+
+        protected bool Logs(string start) => LastLog(start) != null;
+
+        protected void WaitLogs(string line, int timeoutMs = 10000) => Assert.True(phone.WaitFor(() => Logs(line), timeoutMs), line + " not logged; " + phone.Phone.Crash);
+
+        protected static bool Shows(Container.Type type) => Container.anim.State == Animator.StateType.BigScreen ? Container.SelectedBig.ID == Container.GetID(type)
+            : Container.anim.State == Animator.StateType.SmallScreen && Container.SelectedSmall.ID == Container.GetID(type);
+
+        protected void WaitShows(Container.Type type, int timeoutMs = 10000) => Assert.True(phone.WaitFor(() => Shows(type), timeoutMs), type + " not shown; "
+            + phone.Phone.Crash + Container.anim.State + " " + Container.SelectedBig?.ID + " " + Container.SelectedSmall?.ID);
+
+        protected AbsButtonItem TapItem(string label) => phone.TapItem(label);
+    }
+
     [CollectionDefinition("Started phone", DisableParallelization = true)]
     public class StartedPhoneCollection : ICollectionFixture<StartedPhone> { }
 
