@@ -177,7 +177,8 @@ public static partial class MonoGameAndroidExtensions
             {
                 // MonoGame 3.8.3 measures elapsed time from _previousTicks: count from now.
                 accumulated.SetValue(game, value);
-                previousTicks.SetValue(game, ((Stopwatch)gameTimer.GetValue(game)).Elapsed.Ticks);
+                if (gameTimer.GetValue(game) is Stopwatch timer) // null until Game.Run has left Initialize
+                    previousTicks.SetValue(game, timer.Elapsed.Ticks);
             }
         }
     }
