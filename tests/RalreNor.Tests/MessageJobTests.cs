@@ -174,6 +174,7 @@ namespace RalreNor.Tests
             Device.Logged += Toast;
             try
             {
+                int drafts = Directory.GetFiles(Android.App.Application.Context.GetExternalFilesDir("messages").AbsolutePath).Length;
                 OpenWriteMessage();
                 Key(0, 1); Key(0, 1);                           // ghi ghi: "H"
                 phone.WaitFor(() => false, 1200);
@@ -189,6 +190,11 @@ namespace RalreNor.Tests
                 Assert.Equal(1, Sms("type = 2 AND body = 'Hi' AND address = '" + number + "'").Count);
                 Assert.True(phone.WaitFor(() => toasts.Contains(Engine.Lang.Get("msg_delivered"))));
                 Assert.Contains(Engine.Lang.Get("msg_sent"), toasts);
+
+                OpenWriteMessage();                             // the next new message: empty, and the sent one is no draft
+                Assert.Equal("", Typed());
+                Assert.Equal(drafts, Directory.GetFiles(Android.App.Application.Context.GetExternalFilesDir("messages").AbsolutePath).Length);
+                LeaveWriteMessage();
             }
             finally { Device.Logged -= Toast; }
         }

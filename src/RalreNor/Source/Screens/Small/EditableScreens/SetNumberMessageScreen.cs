@@ -154,6 +154,8 @@ namespace RalreNor.Screens.Small.EditableScreens
         {
             SMSHelper.SMSMessageToSend messageToSend = new SMSHelper.SMSMessageToSend(message, number, removeFromSavedWhenSent, savedFilePath);
             SMSHelper.SendMessage(messageToSend);
+            SMSHelper.CleanSMSScreenState();
+            SMSHelper.CleanSMSScreenWrittenText();
 
             this.Input_ClearAllChars();
             Container.RemoveLastScreenFromStack();
