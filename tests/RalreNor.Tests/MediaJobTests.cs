@@ -152,6 +152,9 @@ namespace RalreNor.Tests
             phone.Tap(flash.X, flash.Y);
             bool flashOn = IsoStorage.Load("camera_flash_on") == "true";
             WaitLogs("[camera] flash " + (flashOn ? "on" : "off"));
+            var preview = Centre(Activity1.CamRelLayout);
+            phone.Tap(preview.X, preview.Y);                    // a tap on the preview focuses
+            WaitLogs("[camera] focus");
             var shutter = Centre(Activity1.CamButtonLayout);
             phone.Tap(shutter.X, shutter.Y);
 

@@ -131,7 +131,7 @@ namespace RalreNor.Screens.Big
                         float topPadding = excessHeight - (realHeight / 2f);
 
                         Activity1.CamRelLayout.SetPadding(0, (int)topPadding, 0, (int)freeSpaceUnderPhoto);
-                        rectFocusButton = Rect.Get(0, topPadding, 0, realHeight);
+                        rectFocusButton = Rect.Get(0, topPadding, width, realHeight);
 
                         int bottomPosButton = (int)freeSpaceUnderPhoto + (int)bottomPadding;
                         int relLayoutTopPos = (int)(Engine.GetBaseHeight() * Engine.Scale - bottomPosButton - camButtonSize);
@@ -145,7 +145,7 @@ namespace RalreNor.Screens.Big
                         int topPadding = realHeight - ((int)(Engine.GetBaseHeight() * Engine.Scale) - (int)yDistance);
 
                         Activity1.CamRelLayout.SetPadding(0, -topPadding, 0, (int)yDistance);
-                        rectFocusButton = Rect.Get(0, -topPadding, 0, realHeight);
+                        rectFocusButton = Rect.Get(0, -topPadding, width, realHeight);
 
                         int bottomPosButton = (int)yDistance + (int)bottomPadding;
                         int relLayoutTopPos = (int)(Engine.GetBaseHeight() * Engine.Scale - bottomPosButton - camButtonSize);
