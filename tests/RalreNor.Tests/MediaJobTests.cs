@@ -223,6 +223,8 @@ namespace RalreNor.Tests
                 WaitShows(Container.Type.AlarmClock);
 
                 Assert.True(phone.WaitFor(() => Armed(0, at.Hour, at.Minute).Intent?.Intent.ComponentType == typeof(AlarmService)), "alarm not armed");
+                long minute = new DateTimeOffset(at.Date.AddHours(at.Hour).AddMinutes(at.Minute)).ToUnixTimeMilliseconds();
+                Assert.InRange(Armed(0, at.Hour, at.Minute).At, minute, minute + 1000); // at the set minute, not before it
                 WaitLogs("[toast] " + Engine.Lang.Get("alarm_will_ring") + " 2 ");
                 Home();
                 Assert.True(Engine.CanClickOnDate, "no alarm icon on the home screen");

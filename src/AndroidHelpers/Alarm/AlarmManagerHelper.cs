@@ -173,8 +173,7 @@ namespace RalreNor.AndroidHelpers.Alarm
 
             using (Java.Util.Calendar calendar = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default))
             {
-                calendar.Set(Java.Util.CalendarField.Millisecond, 0);
-                calendar.Add(Java.Util.CalendarField.Millisecond, (Int32)timer.TotalMilliseconds);
+                calendar.Add(Java.Util.CalendarField.Millisecond, (Int32)Math.Ceiling(timer.TotalMilliseconds));
                 return calendar.TimeInMillis;
             }
         }
