@@ -22,13 +22,14 @@ namespace AndroidStandIn
 {
     public sealed class Phone : Java.Lang.Thread.IUncaughtExceptionHandler
     {
-        public const string Help = "commands: sms <number> <text> | missed <number> | say <words>";
+        public const string Help = "commands: sms <number> <text> | missed <number> | say <words> | screen off | screen on";
         const string AppAssembly = "RalreNor";
         static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
 
         sealed record Component(string Name, Type Type, bool Enabled, List<IntentFilter> Filters);
 
         readonly List<Component> activities = new List<Component>();
+        List<Component> receivers;
         Component launcher;
         volatile Activity activity;
         volatile bool gameEnded;
@@ -66,11 +67,11 @@ namespace AndroidStandIn
                     foreach (var c in f.Elements("category")) filter.AddCategory((string)c.Attribute(A + "name"));
                     return filter;
                 }).ToList());
-            foreach (var r in app.Elements("receiver").Select(Read).Where(r => r.Enabled))
+            receivers = app.Elements("receiver").Select(Read).Where(r => r.Enabled).ToList();
+            foreach (var r in receivers)
                 foreach (var f in r.Filters) Broadcasts.RegisterManifestReceiver(r.Type, f);
             activities.AddRange(app.Elements("activity").Select(Read));
             launcher = activities.First(a => a.Filters.Any(f => f.Actions.Contains(Intent.ActionMain) && f.Categories.Contains(Intent.CategoryLauncher)));
-            // BOOT_COMPLETED is not sent: a start of this program is the app's start, not the phone's boot.
 
             Host.StartActivity = (context, intent) => Open(intent);
             Host.MovedToBack = a => Device.Log("phone", "the app would leave the screen; this phone has no other screen to show");
@@ -80,6 +81,10 @@ namespace AndroidStandIn
 
             var application = (Application)Activator.CreateInstance(Read(app).Type, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             application.OnCreate();
+            // Starting this program is switching the phone on (its alarms are gone): Android tells the receivers of
+            // BOOT_COMPLETED before the launcher starts.
+            SystemBroadcast(Intent.ActionBootCompleted);
+            UiThread.Pump(0);
 
             new Thread(() =>
             {
@@ -224,12 +229,23 @@ namespace AndroidStandIn
             }
             else if (p.Length == 2 && p[0] == "missed")
                 Providers.AddCallLogEntry(p[1], 3, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), 0, true);
+            else if (p.Length == 2 && p[0] == "screen" && (p[1] == "off" || p[1] == "on"))
+                SystemBroadcast(p[1] == "off" ? Intent.ActionScreenOff : Intent.ActionScreenOn);
             else if (p.Length >= 2 && p[0] == "say")
             {
                 if (!Android.Speech.SpeechRecognizer.Hear(line.Trim().Substring(3).Trim())) Console.WriteLine("nobody is listening");
             }
             else
                 Console.WriteLine(Help);
+        }
+
+        /// <summary>A broadcast of the phone's own, to the receivers the manifest or the app registered for it.</summary>
+        void SystemBroadcast(string action)
+        {
+            var intent = new Intent(action);
+            Device.Log("phone", action + " to " + string.Join(", ", receivers.Where(r => r.Filters.Any(f => f.Matches(intent))).Select(r => r.Name)
+                .Append(Broadcasts.RegisteredCount(action) + " receiver(s) the app registered")));
+            Broadcasts.Send(intent);
         }
 
         /// <summary>What Xamarin.Android does with an exception no code caught: the managed handlers, then the Java
