@@ -87,6 +87,7 @@ namespace RalreNor.AndroidHelpers.Receivers
             {
                 Operations.ShowToast(Engine.Lang.Get("msg_pdu"));
                 ExceptionLogger.LogException(ex);
+                msgs = null;
             }
 
             if (msgs != null && msgs.Length > 0)
