@@ -83,6 +83,7 @@ namespace RalreNor.AndroidHelpers
             catch (Exception ex)
             {
                 ExceptionLogger.LogException(ex);
+                return;
             }
 
             SaveMessageToFolder(msg.Phone, msg.Message, "sent");
