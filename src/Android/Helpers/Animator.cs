@@ -65,6 +65,7 @@ namespace RalreNor.Helpers
             animTime = 0;
             AnimationType = AnimType.None;
             State = StateType.SmallScreen;
+            AnimCoef = 0;
 
             swPrecise.Restart();
             lastElapsedMs = -1;
