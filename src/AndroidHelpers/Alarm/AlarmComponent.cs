@@ -199,7 +199,7 @@ namespace RalreNor.AndroidHelpers.Alarm
 
         private void PostponeButtonPressed()
         {
-            if (asyncFadeTimer != null && asyncFadeTimer.Enabled) // if still fading in
+            if (alarmRinging) // if still ringing
             {
                 int newMinute, newHour;
                 GetNewMinuteAndHour(out newMinute, out newHour, 10); // every 10 minutes
