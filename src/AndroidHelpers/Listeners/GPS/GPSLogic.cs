@@ -254,6 +254,7 @@ namespace RalreNor.AndroidHelpers.Listeners.GPS
         private void SendSOSMessages()
         {
             Engine.Game.ResumeGameLoop();
+            Android.Locations.Location location = bestLocation;
 
             (Microsoft.Xna.Framework.Game.Activity as Android.App.Activity).RunOnUiThread(() =>
             {
@@ -263,9 +264,9 @@ namespace RalreNor.AndroidHelpers.Listeners.GPS
                     try
                     {
                         if (Activity1.IS_RENDATEC)
-                            loc = AndroidPhoneUtils.GetRendatecSosSmsString(bestLocation);
+                            loc = AndroidPhoneUtils.GetRendatecSosSmsString(location);
                         else
-                            loc = AndroidPhoneUtils.GetGoogleSosSmsString(bestLocation);
+                            loc = AndroidPhoneUtils.GetGoogleSosSmsString(location);
                     }
                     catch (Exception exc)
                     {
