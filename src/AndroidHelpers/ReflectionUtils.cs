@@ -12,9 +12,14 @@ namespace RalreNor.AndroidHelpers
          */
         public static object TryInvoke(object target, string methodName, params object[] args)
         {
-            Type[] argsTypes = new Type[args.Length];
-            for (int i = 0; i < args.Length; i++)
-                argsTypes[i] = args[i].GetType();
+            Type[] argsTypes;
+            try
+            {
+                argsTypes = new Type[args.Length];
+                for (int i = 0; i < args.Length; i++)
+                    argsTypes[i] = args[i].GetType();
+            }
+            catch { return null; }
 
             return TryInvoke(target, methodName, argsTypes, args);
         }
