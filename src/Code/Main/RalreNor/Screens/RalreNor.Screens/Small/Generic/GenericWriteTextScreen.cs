@@ -230,7 +230,7 @@ namespace RalreNor.Screens.Small.Generic
 
         public override int Input_ReturnLastCharLength()
         {
-            if (dialedChars.Count > 0)
+            if (cursorIndex >= 1 && cursorIndex <= dialedChars.Count)
             {
                 return dialedChars[cursorIndex - 1].Length;
             }
