@@ -329,7 +329,7 @@ namespace RalreNor.Helpers.FontHelpers
                 }
                 else
                 {
-                    correctParam.ForceMaxWidth = false;
+                    correctParam = new FontParam(correctParam.FontType, correctParam.ForceSize, false, correctParam.MaxFontWidth);
                     basePosition.Y -= (GetBaseStringSize(param, text).Y - GetBaseStringSize(correctParam, text).Y) * 2f / 3f;
                     DrawStringCenter(spriteBatch, correctParam, text, basePosition, alpha, xMoveCoef, color, scale);
                     return;
