@@ -139,7 +139,7 @@ namespace RalreNor.DataLayer
 						if (tempList2[i].Time >= prevFetchedDate)
 						{
 							tempList.Add(tempList2[i]);
-							internalGoodCount = i;
+							internalGoodCount++;
 						}
 					}
 
@@ -504,8 +504,6 @@ namespace RalreNor.DataLayer
 						textureCache.CacheValues = null;
 						textureCache.Width = 0;
 						textureCache.Height = 0;
-
-						StartLoadingGaleryItem(galleryItem, width, height);
 					}
 				}
 			}
