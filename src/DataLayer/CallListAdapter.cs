@@ -72,6 +72,7 @@ namespace RalreNor.DataLayer
 
 			if (PermissionHelper.IsAndroid6AndNewer() && !PermissionHelper.HasPermission(PermissionHelper.RequestID.Contacts))
 			{
+				RefreshAdapter = true;
 				return;
 			}
 			try
@@ -160,10 +161,13 @@ namespace RalreNor.DataLayer
 				}
 			}
 
-			MissedList.Sort();
-			OutgoingList.Sort();
-			IncomingList.Sort();
-			AllCallsList.Sort();
+			if (MissedList != null && OutgoingList != null && IncomingList != null && AllCallsList != null)
+			{
+				MissedList.Sort();
+				OutgoingList.Sort();
+				IncomingList.Sort();
+				AllCallsList.Sort();
+			}
 		}
 
 		private void SetCallType(ICursor cursor, ComparableItems.Call c)
@@ -220,7 +224,7 @@ namespace RalreNor.DataLayer
 
 			lock (LockList)
 			{
-				for (int i = 0; i < MissedList.Count; i++)
+				for (int i = 0; MissedList != null && i < MissedList.Count; i++)
 				{
 					if (MissedList[i].ContactID == contactID)
 					{
