@@ -40,12 +40,22 @@ namespace RalreNor.Helpers
                 if (newImage)
                 {
                     bitmap = Screens.Container.GalAdapter.LoadFullImageFromGallery(path, Engine.ScreenSize.X, Engine.ScreenSize.Y);
-                    Screens.Container.GalAdapter.RotateImageByEXIF(path, ref bitmap);
-                    using (Stream stream = File.Create(SavedImagePath))
-                        bitmap.Compress(Bitmap.CompressFormat.Jpeg, 90, stream);
+                    if (bitmap != null)
+                    {
+                        Screens.Container.GalAdapter.RotateImageByEXIF(path, ref bitmap);
+                        using (Stream stream = File.Create(SavedImagePath))
+                            bitmap.Compress(Bitmap.CompressFormat.Jpeg, 90, stream);
+                    }
                 }
                 else
                     bitmap = BitmapFactory.DecodeFile(path);
+
+                if (bitmap == null)
+                {
+                    IsImageLoading = false;
+                    Engine.Game.ResumeGameLoop();
+                    return;
+                }
 
                 Texture2D oldImage = BackgroundImage;
                 BackgroundImage = GraphicsOperations.ConvertIntDataToTexture2D(Engine.Game.GraphicsDevice,
