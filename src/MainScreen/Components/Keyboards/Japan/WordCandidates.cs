@@ -68,6 +68,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 		private List<List<List<Candidate>>> generatedCandidates = new List<List<List<Candidate>>>();
 		private List<Candidate> newAdepts = new List<Candidate>();
 		private int newAdeptsLinesCount = 0;
+		private int newAdeptsYMoveLines = 0;
 		private int linesCount = 0;
 
 		public void Init(int baseWidth, Vector2 basePosition, bool isDarkColor)
@@ -300,6 +301,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 					generatedCandidates[screenIndex] = candidates.ToList();
 					newAdepts = adepts.ToList();
 					newAdeptsLinesCount = linesCount;
+					newAdeptsYMoveLines = yMoveLines;
 				}
 			}
 		}
@@ -326,7 +328,7 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 			if (newAdepts.Count > 0)
 			{
 				screenIndex++;
-				FillGeneratedCandidatesByAdepts(newAdepts, newAdeptsLinesCount, false, true, allowOneCandidate: false);
+				FillGeneratedCandidatesByAdepts(newAdepts, newAdeptsLinesCount, false, true, allowOneCandidate: false, yMoveLines: newAdeptsYMoveLines);
 			}
 		}
 
