@@ -28,6 +28,10 @@ namespace RalreNor.Helpers
                     break;
                 }
                 consumedText += lastTokens[i];
+                if (text != null && consumedText.Length < text.Length && text[consumedText.Length] == '\n')
+                {
+                    consumedText += "\n";
+                }
                 useTokensCount = i;
             }
             TokenizeMessage(text, param, baseWidth, useTokensCount, consumedText.Length);
@@ -131,7 +135,10 @@ namespace RalreNor.Helpers
                             SplitWord(word, param, baseWidth, out firstPart, out secondPart);
                             Tokens.Add(firstPart);
                             stringTokens[i] = secondPart;
-                            i--;
+                            if (secondPart != word)
+                            {
+                                i--;
+                            }
                         }
                         line1 = "";
                         token1 = 0;
@@ -161,8 +168,8 @@ namespace RalreNor.Helpers
                 temp += word[i];
                 if (Engine.Fonts.GetBaseStringSize(param, temp).X > baseWidth)
                 {
-                    firstPart = word.Substring(0, i);
-                    secondPart = word.Substring(i);
+                    firstPart = word.Substring(0, Math.Max(i, 1));
+                    secondPart = word.Substring(Math.Max(i, 1));
                     return;
                 }
             }
