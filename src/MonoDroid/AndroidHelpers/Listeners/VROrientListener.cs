@@ -242,6 +242,11 @@ namespace RalreNor.AndroidHelpers.Listeners
                     if (cout < cinn)
                     {
                         cout += 360;
+
+                        if (az < (cinn + cout) / 2 - 180)
+                        {
+                            az += 360;
+                        }
                     }
 
                     float cX = (az - cinn) / (cout - cinn) * 2 - 1;
