@@ -91,7 +91,13 @@ namespace RalreNor.Screens.Big
             turnedOn = false;
             hour = 0;
             minute = 0;
-            try { hour = Convert.ToInt32(IsoStorage.Load("alarmclock_hour")); }
+            bool hourLoaded = false;
+            try
+            {
+                string storedHour = IsoStorage.Load("alarmclock_hour");
+                hour = Convert.ToInt32(storedHour);
+                hourLoaded = !string.IsNullOrEmpty(storedHour);
+            }
             catch { }
 
             try { minute = Convert.ToInt32(IsoStorage.Load("alarmclock_minute")); }
@@ -100,7 +106,7 @@ namespace RalreNor.Screens.Big
             try { turnedOn = IsoStorage.Load("alarmclock_turnedon") == "true"; }
             catch { }
 
-            if (hour == 0)
+            if (!hourLoaded)
                 hour = 7;
 
             toggle.Title = Engine.Lang.Get(turnedOn ? "alarm_on" : "alarm_off");
