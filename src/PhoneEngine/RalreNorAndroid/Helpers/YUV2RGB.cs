@@ -54,7 +54,7 @@ namespace RalreNor.Helpers
             G = G > 255 ? 255 : (G < 0 ? 0 : G);
             B = B > 255 ? 255 : (B < 0 ? 0 : B);
 
-            rgbOut[index] = (short)(0xf000 | ((R & 0xf0) << 8) | ((G & 0xf0) << 4) | (B >> 4));
+            rgbOut[index] = (short)(0xf000 | ((R & 0xf0) << 4) | (G & 0xf0) | (B >> 4));
         }
 
         /// <summary>
