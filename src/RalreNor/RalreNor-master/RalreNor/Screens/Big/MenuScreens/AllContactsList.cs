@@ -553,7 +553,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         {
             this.item.Draw(spriteBatch, this.HasScrollBar(), alpha, xMoveCoef);
 
-            if (Engine.MainScreen == Engine.MainScreenType.MenuDirect)
+            if (!(Engine.MainScreen == Engine.MainScreenType.Keypad || Activity1.IS_JAPAN))
             {
                 item2.Draw(spriteBatch, this.HasScrollBar(), alpha, xMoveCoef);
                 item3.Draw(spriteBatch, this.HasScrollBar(), alpha, xMoveCoef);
