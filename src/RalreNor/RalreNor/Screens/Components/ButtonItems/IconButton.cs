@@ -15,7 +15,7 @@ namespace RalreNor.Screens.Components.ButtonItems
             Wide
         }
 
-        private static Texture2D txIcon;
+        private Texture2D txIcon;
         private static Texture2D txBackBtn;
         private static Texture2D txWideBtn;
         private ButtonItem.Type type = ButtonItem.Type.BlankPhone;
@@ -52,7 +52,9 @@ namespace RalreNor.Screens.Components.ButtonItems
 
         public void TouchPressed(Vector2 screenTouchPos)
         {
-            if (Engine.Sprites.Collides(screenTouchPos, ref txBackBtn, basePosition))
+            Vector2 hitPos = backType == BackgroundType.Wide ? basePosition - new Vector2(21, 0) : basePosition;
+            Texture2D hitTex = backType == BackgroundType.GraySquare ? txBackBtn : (backType == BackgroundType.Wide ? txWideBtn : txIcon);
+            if (Engine.Sprites.Collides(screenTouchPos, ref hitTex, hitPos))
             {
                 if (onClickMethod != null)
                 {
