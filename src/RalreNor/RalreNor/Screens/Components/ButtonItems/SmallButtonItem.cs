@@ -361,7 +361,17 @@ namespace RalreNor.Screens.Components.ButtonItems
             {
                 textPos += new Vector2(0, 2);
             }
-            Engine.Fonts.DrawString(spriteBatch, param, Title, textPos + new Vector2(-3, 0) + strMoveCoef, alpha * txAlpha, xMoveCoef, Engine.GetFontColor(), baseCropWidth);
+            if (WrapText)
+            {
+                for (int i = 0; i < textLines.Count; i++)
+                {
+                    Engine.Fonts.DrawString(spriteBatch, param, textLines[i], textPos + new Vector2(-3, i * lineHeight) + strMoveCoef, alpha * txAlpha, xMoveCoef, Engine.GetFontColor(), baseCropWidth);
+                }
+            }
+            else
+            {
+                Engine.Fonts.DrawString(spriteBatch, param, Title, textPos + new Vector2(-3, 0) + strMoveCoef, alpha * txAlpha, xMoveCoef, Engine.GetFontColor(), baseCropWidth);
+            }
 
             if (!Engine.Lang.IsRightToLeftLanguage())
             {
