@@ -105,7 +105,9 @@ namespace RalreNor.Screens.Big.MenuScreens
 
                     foreach (SmallButtonItem item in bottomItems)
                     { 
+                        item.ContentPressedEvent -= SettingsPressed;
                         item.ContentPressedEvent += SettingsPressed;
+                        item.IconPressedEvent -= SettingsPressed;
                         item.IconPressedEvent += SettingsPressed;
                     }
                     localItems = new AbsButtonItem[bottomItems.Count];
