@@ -293,6 +293,7 @@ namespace RalreNor.Screens.Components.Keyboards
                     emailGroup.GroupOfLetters.Add("@");
                     emailGroup.GroupOfLetters.Add(".");
                     emailGroup.GroupOfLetters.Add("-");
+                    returned = new List<ABCLetterGroup>(returned);
                     returned[1] = emailGroup;
                 }
             }
