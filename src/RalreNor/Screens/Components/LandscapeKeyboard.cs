@@ -797,6 +797,8 @@ namespace RalreNor.Screens.Components
 		void ConvertAbcLetters ()
 		{
 
+			CopyFromTo (abcLetters, convertedLetters);
+
 			string letters = "";
 			letters = string.Join (string.Empty,	convertedLetters);
 			
