@@ -242,6 +242,10 @@ namespace RalreNor.Screens.Small.EditableScreens
                 time[0] = 0;
                 index = 1;
             }
+            if (index == 1 && time[0] == 2 && value >= 4)
+            {
+                value = 3;
+            }
             if (index == 2 && value >= 6)
             {
                 value = 5;
