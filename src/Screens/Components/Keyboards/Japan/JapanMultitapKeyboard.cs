@@ -806,10 +806,13 @@ namespace RalreNor.Screens.Components.Keyboards.Japan
 
                 if (chineseCandidates.Count > index)
                 {
-                    lastActiveWord = new List<string>();
-                    for (int i = 0; i < activeLetters.Count - 1; i++)
+                    if (chineseSelectedIndex == 0)
                     {
-                        lastActiveWord.Add(activeLetters[i]);
+                        lastActiveWord = new List<string>();
+                        for (int i = 0; i < activeLetters.Count - 1; i++)
+                        {
+                            lastActiveWord.Add(activeLetters[i]);
+                        }
                     }
                     ChooseCandidate(chineseCandidates, index);
                     conversionType = ConversionType.NextButtonWillConfirm;
