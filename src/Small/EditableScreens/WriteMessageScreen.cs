@@ -123,7 +123,7 @@ namespace RalreNor.Screens.Small.EditableScreens
 			string message, number, name;
 			if (SMSHelper.LoadSMSScreenState(out message, out number, out name)) {
 				// save message
-				SMSMessage msg = SMSMessage.GenerateMessageToSave(message, SMSnumber, ContactName);
+				SMSMessage msg = SMSMessage.GenerateMessageToSave(message, number, name);
 				Container.MsgAdapter.SaveMessageToPhone(msg, false, false);
 			}
 
