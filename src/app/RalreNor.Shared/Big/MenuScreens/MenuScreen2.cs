@@ -157,7 +157,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         {
             if (Container.anim.State == Animator.StateType.BigScreen)
             {
-                if (Container.SelectedBig.ID == Container.GetID(Container.Type.MessagesList))
+                if (Container.SelectedBig.ID == Container.GetID(Container.Type.MessagesList) && Engine.AllowScreenRotation)
                 {
                     Activity1.OrientListener.StartSensorReading();
                 }
