@@ -250,7 +250,10 @@ namespace RalreNor.Screens.Big
             if (Container.anim.State == Animator.StateType.BigScreen
                          && Container.SelectedBig.ID == Container.GetID(Container.Type.PhotoDetail))
             {
-                Activity1.OrientListener.StartSensorReading();
+                if (Engine.AllowScreenRotation)
+                {
+                    Activity1.OrientListener.StartSensorReading();
+                }
 
                 //load photo again
                 if (primaryPhoto != null && primaryPhoto.GalItem != null)

@@ -100,7 +100,7 @@ namespace RalreNor.Screens.Big.MenuScreens
         public override void OnResume()
         {
             if (Container.anim.State == Animator.StateType.BigScreen &&
-                Container.SelectedBig.ID == Container.GetID(Container.Type.ContactDetail))
+                Container.SelectedBig.ID == Container.GetID(Container.Type.ContactDetail) && Engine.AllowScreenRotation)
             {
                 Activity1.OrientListener.StartSensorReading();
             }
