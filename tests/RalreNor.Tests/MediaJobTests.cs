@@ -118,6 +118,15 @@ namespace RalreNor.Tests
         static (long At, Android.App.PendingIntent Intent) Armed(int id, int hour, int minute) => Alarms.Pending.FirstOrDefault(p => p.Intent.RequestCode == id
             && p.Intent.Intent.GetStringExtra("timeHour") == hour.ToString() && p.Intent.Intent.GetStringExtra("timeMinute") == minute.ToString());
 
+        void TypeAlarm(string time)
+        {
+            TapAt(Field<List<SmallButtonItem>>(Container.SelectedBig, "items")[0]);
+            WaitShows(Container.Type.SmallEditAlarm);
+            Digits(time);
+            Green();
+            WaitShows(Container.Type.AlarmClock);
+        }
+
         /// <summary>A daily alarm three hours from now, armed as the alarm screen arms it.</summary>
         static (int Hour, int Minute) ArmAlarm()
         {
@@ -216,16 +225,22 @@ namespace RalreNor.Tests
             try
             {
                 OpenFromMenu(Engine.Lang.Get("alarm"), Container.Type.AlarmClock);
-                TapAt(Field<List<SmallButtonItem>>(Container.SelectedBig, "items")[0]);
-                WaitShows(Container.Type.SmallEditAlarm);
-                Digits(at.ToString("HHmm"));
-                Green();
-                WaitShows(Container.Type.AlarmClock);
+                TypeAlarm(at.ToString("HHmm"));
 
                 Assert.True(phone.WaitFor(() => Armed(0, at.Hour, at.Minute).Intent?.Intent.ComponentType == typeof(AlarmService)), "alarm not armed");
                 long minute = new DateTimeOffset(at.Date.AddHours(at.Hour).AddMinutes(at.Minute)).ToUnixTimeMilliseconds();
                 Assert.InRange(Armed(0, at.Hour, at.Minute).At, minute, minute + 1000); // at the set minute, not before it
                 WaitLogs("[toast] " + Engine.Lang.Get("alarm_will_ring") + " 2 ");
+
+                // the hour stays in the day: 0 is read back as 0 (switched off and on, the alarm is 0:30 again), 25 is 23
+                TypeAlarm("0030");
+                var toggle = Field<ToggleButtonItem>(Container.SelectedBig, "toggle");
+                TapAt(toggle);
+                Assert.True(phone.WaitFor(() => Armed(0, 0, 30).Intent == null), "alarm not switched off");
+                TapAt(toggle);
+                Assert.True(phone.WaitFor(() => Armed(0, 0, 30).Intent != null), "0:30 not armed again");
+                TypeAlarm("2500");
+                Assert.True(phone.WaitFor(() => Armed(0, 23, 0).Intent != null), "25 not armed as 23");
                 Home();
                 Assert.True(Engine.CanClickOnDate, "no alarm icon on the home screen");
             }
@@ -257,23 +272,33 @@ namespace RalreNor.Tests
         [Fact]
         public void SnoozeWhileTheAlarmRingsStopsTheSoundAndArmsItTenMinutesLater()
         {
+            var component = typeof(Container).GetField("alarmComponent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var fadeInTime = component.GetType().GetField("fadeInTime", Private);
             try
             {
                 var alarm = ArmAlarm();
-                Ring(alarm);
-                WaitLogs("[sound] playing");
-                Assert.EndsWith("on Alarm (looping)", LastLog("[sound] playing"));
-                TapDialog("btnPosRight");
+                foreach (float fadeIn in new[] { 20000f, 400f }) // snoozed while the sound fades in, and after it has
+                {
+                    AlarmManagerHelper.CancelPostponedAlarm(Android.App.Application.Context);
+                    lock (log) log.Clear();
+                    fadeInTime.SetValue(component, fadeIn);
+                    Ring(alarm);
+                    WaitLogs("[sound] playing");
+                    Assert.EndsWith("on Alarm (looping)", LastLog("[sound] playing"));
+                    Assert.True(phone.WaitFor(() => Field<System.Timers.Timer>(component, "asyncFadeTimer").Enabled == fadeIn > 1000), "fade-in");
+                    TapDialog("btnPosRight");
 
-                var snooze = DateTime.Today.AddHours(alarm.Hour).AddMinutes(alarm.Minute + 10);
-                Assert.True(phone.WaitFor(() => Armed(AlarmManagerHelper.POSTPONED_ID, snooze.Hour, snooze.Minute).Intent != null), "snooze not armed");
-                WaitLogs("[toast] " + Engine.Lang.Get("alarm_postponed"));
-                WaitLogs("[sound] stopped");
-                Assert.True(phone.WaitFor(() => Dialog()?.Title != Engine.Lang.Get("alarm")), "still ringing");
-                Home();
+                    var snooze = DateTime.Today.AddHours(alarm.Hour).AddMinutes(alarm.Minute + 10);
+                    Assert.True(phone.WaitFor(() => Armed(AlarmManagerHelper.POSTPONED_ID, snooze.Hour, snooze.Minute).Intent != null), "snooze not armed");
+                    WaitLogs("[toast] " + Engine.Lang.Get("alarm_postponed"));
+                    WaitLogs("[sound] stopped");
+                    Assert.True(phone.WaitFor(() => Dialog()?.Title != Engine.Lang.Get("alarm")), "still ringing");
+                    Home();
+                }
             }
             finally
             {
+                fadeInTime.SetValue(component, 20000f);
                 AlarmManagerHelper.CancelPostponedAlarm(Android.App.Application.Context);
                 IsoStorage.Remove(AlarmManagerHelper.POSTPONED_KEY_HOUR);
                 IsoStorage.Remove(AlarmManagerHelper.POSTPONED_KEY_MINUTE);
