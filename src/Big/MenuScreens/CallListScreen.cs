@@ -91,6 +91,11 @@ namespace RalreNor.Screens.Big.MenuScreens
                 {
                     tempItems = new List<AbsButtonItem>();
                     string lowerFilter = Filter.ToLowerInvariant().RemoveDiacritics();
+                    if (Container.CallAdapter.AllCallsList == null) // not filled without the contacts permission
+                    {
+                        e.Result = 0;
+                        return;
+                    }
 
                     int allCallCount = Container.CallAdapter.AllCallsList.Count;
                     if (Engine.AppCurrentState == Engine.AppEditionType.Silver)
