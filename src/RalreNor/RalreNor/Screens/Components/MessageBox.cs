@@ -275,9 +275,9 @@ namespace RalreNor.Screens.Components
       {
         if (Engine.Sprites.Collides(touch, ref MessageBox.txRedLarge, this.btnPosLeft))
           pressedButtonType = MessageBox.PressedButtonType.Left;
-        if (Engine.Sprites.Collides(touch, ref MessageBox.txRedLarge, this.btnPosRight) && (double) baseTouchPos.Y < (double) this.btnPosRight.Y + 46.0)
+        if (Engine.Sprites.Collides(touch, ref MessageBox.txRedLarge, this.btnPosRight) && baseTouchPos.Y < this.btnPosRight.Y + 46f)
           pressedButtonType = MessageBox.PressedButtonType.Right;
-        if (Engine.Sprites.Collides(touch, ref MessageBox.txRedLarge, this.btnPosThird) && (double) baseTouchPos.Y < (double) this.btnPosThird.Y + 46.0)
+        if (Engine.Sprites.Collides(touch, ref MessageBox.txRedLarge, this.btnPosThird) && baseTouchPos.Y < this.btnPosThird.Y + 46f)
           pressedButtonType = MessageBox.PressedButtonType.Third;
       }
       return pressedButtonType;
@@ -325,7 +325,7 @@ namespace RalreNor.Screens.Components
     {
       if (!this.anim.IsActive)
         return;
-      Engine.Sprites.Draw(spriteBatch, ref MessageBox.txWhite, Rect.Get(0.0f, 0.0f, 320f, (float) Engine.GetBaseHeight()), Rect.Get(0.0f, 0.0f, 4f, 4f), this.alpha * 0.8f, 0.0f, Engine.GetInverseFontColor(), false);
+      Engine.Sprites.Draw(spriteBatch, ref MessageBox.txWhite, Rect.Get(0.0f, 0.0f, 320f, Engine.GetBaseHeight()), Rect.Get(0.0f, 0.0f, 4f, 4f), this.alpha * 0.8f, 0.0f, Engine.GetInverseFontColor(), false);
       Color messageColor = Color.White;
       if (Engine.Theme == Engine.ThemeType.CustomBackground)
       {
@@ -336,11 +336,11 @@ namespace RalreNor.Screens.Components
       int textureUnitHeight = 7;
       int targetWidth = 316;
       Rectangle dstRect1 = Engine.Sprites.Draw(spriteBatch, ref txMsg, Rect.Get(pos.X, pos.Y, targetWidth, textureUnitHeight), Rect.Get(0.0f, 0.0f, targetWidth, textureUnitHeight), alpha, 0.0f, messageColor, false);
-      Rectangle dstRect2 = Engine.Sprites.Draw(spriteBatch, ref txMsg, Rect.Get(pos.X, pos.Y + height - textureUnitHeight, targetWidth, textureUnitHeight), Rect.Get(0.0f, (float) (21 - textureUnitHeight), targetWidth, textureUnitHeight), alpha, 0.0f, messageColor, false);
+      Rectangle dstRect2 = Engine.Sprites.Draw(spriteBatch, ref txMsg, Rect.Get(pos.X, pos.Y + height - textureUnitHeight, targetWidth, textureUnitHeight), Rect.Get(0.0f, 21 - textureUnitHeight, targetWidth, textureUnitHeight), alpha, 0.0f, messageColor, false);
       Engine.Sprites.LoadCachedTexture(ref MessageBox.txMsg);
       var middlePartBounds = new Rectangle(dstRect1.X, dstRect1.Y + dstRect1.Height, dstRect1.Width, dstRect2.Y - dstRect1.Y - dstRect1.Height);
       var offset = 3f * Engine.Scale;
-      spriteBatch.Draw(MessageBox.txMsg, middlePartBounds, new Rectangle?(Rect.Get(textureUnitHeight, textureUnitHeight + offset, targetWidth - 2 * textureUnitHeight, textureUnitHeight - offset)), messageColor * this.alpha);
+      spriteBatch.Draw(MessageBox.txMsg, middlePartBounds, Rect.Get(textureUnitHeight, textureUnitHeight + offset, targetWidth - 2 * textureUnitHeight, textureUnitHeight - offset), messageColor * this.alpha);
       Color fontColorCustom = Engine.GetFontColor();
       Vector2 fontOffset = new Vector2(8f, 5f);
       if (this.showTopBanner)
@@ -362,23 +362,23 @@ namespace RalreNor.Screens.Components
           Engine.Sprites.Draw(spriteBatch, ref txBackIconRed, pos, this.alpha);
         }
         this.DrawItemIcon(spriteBatch, this.item.Type, pos, this.alpha);
-        Vector2 pos1 = new Vector2(pos.X + 2f + 46f, pos.Y);
-        Engine.Sprites.Draw(spriteBatch, ref MessageBox.txBackShadow, pos1, this.alpha);
+        Vector2 shadowPos = new Vector2(pos.X + 2f + 46f, pos.Y);
+        Engine.Sprites.Draw(spriteBatch, ref MessageBox.txBackShadow, shadowPos, this.alpha);
         Engine.Fonts.DrawString(spriteBatch, new FontParam(FontHelper.Type.SmallItem, true), this.item.Title, pos + new Vector2(52f, 2f) + fontOffset, this.alpha, 0.0f, fontColorCustom, 266f);
       }
-      double num1 = this.leftPressed ? 2.0 : 0.0;
-      double num2 = this.rightPressed ? 2.0 : 0.0;
-      double num3 = this.thirdPressed ? 2.0 : 0.0;
+      float leftPressMove = this.leftPressed ? 2f : 0f;
+      float rightPressMove = this.rightPressed ? 2f : 0f;
+      float thirdPressMove = this.thirdPressed ? 2f : 0f;
       if (this.item.ButtonStyle == MessageObject.ButtonStyleType.SmallButtons)
       {
         if (this.item.LeftButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosLeft = new Vector2(2f, y + (float) (double) this.height - 61f + 2f + (float) num1);
+          this.btnPosLeft = new Vector2(2f, y + this.height - 61f + 2f + leftPressMove);
           MessageBox.DrawButton(spriteBatch, this.item.LeftButtonType, this.item.LeftLabel, this.btnPosLeft, this.alpha);
         }
         if (this.item.RightButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosRight = new Vector2(214f, y + (float) (double) this.height - 61f + 2f + (float) num2);
+          this.btnPosRight = new Vector2(214f, y + this.height - 61f + 2f + rightPressMove);
           MessageBox.DrawButton(spriteBatch, this.item.RightButtonType, this.item.RightLabel, this.btnPosRight, this.alpha);
         }
       }
@@ -386,7 +386,7 @@ namespace RalreNor.Screens.Components
       {
         if (this.item.LeftButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosLeft = new Vector2(2f, y + (float) (double) this.height - 61f + 2f + (float) num1);
+          this.btnPosLeft = new Vector2(2f, y + this.height - 61f + 2f + leftPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.LeftButtonType, this.item.LeftLabel, this.btnPosLeft, this.alpha);
         }
       }
@@ -394,12 +394,12 @@ namespace RalreNor.Screens.Components
       {
         if (this.item.LeftButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosLeft = new Vector2(2f, (float) ((double) y + (double) this.height - 122.0 - 6.0) + 2f + (float) num1);
+          this.btnPosLeft = new Vector2(2f, y + this.height - 122f - 6f + 2f + leftPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.LeftButtonType, this.item.LeftLabel, this.btnPosLeft, this.alpha);
         }
         if (this.item.RightButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosRight = new Vector2(2f, y + (float) (double) this.height - 61f + 2f + (float) num2);
+          this.btnPosRight = new Vector2(2f, y + this.height - 61f + 2f + rightPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.RightButtonType, this.item.RightLabel, this.btnPosRight, this.alpha);
         }
       }
@@ -407,34 +407,33 @@ namespace RalreNor.Screens.Components
       {
         if (this.item.LeftButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosLeft = new Vector2(2f, (float) ((double) y + (double) this.height - 61.0 - 92.0 - 12.0) + 2f + (float) num1);
+          this.btnPosLeft = new Vector2(2f, y + this.height - 61f - 92f - 12f + 2f + leftPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.LeftButtonType, this.item.LeftLabel, this.btnPosLeft, this.alpha);
         }
         if (this.item.RightButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosRight = new Vector2(2f, (float) ((double) y + (double) this.height - 92.0 - 6.0) + 2f + (float) num2);
+          this.btnPosRight = new Vector2(2f, y + this.height - 92f - 6f + 2f + rightPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.RightButtonType, this.item.RightLabel, this.btnPosRight, this.alpha, true);
         }
         if (this.item.ThirdButtonType != MessageObject.ButtonType.NoButton)
         {
-          this.btnPosThird = new Vector2(2f, y + (float) (double) this.height - 46f + 2f + (float) num3);
+          this.btnPosThird = new Vector2(2f, y + this.height - 46f + 2f + thirdPressMove);
           MessageBox.DrawLargeButton(spriteBatch, this.item.ThirdButtonType, this.item.ThirdLabel, this.btnPosThird, this.alpha, true);
         }
       }
       bool small = this.item.FontType == FontHelper.Type.SmallItem;
       this.param = new FontParam(this.item.FontType, small);
       fontOffset = new Vector2(13f, 4f);
-      float num4 = 60f;
       float yPos = y;
       if (!this.showTopBanner)
         yPos -= 44f;
-      Vector2 textPosition = new Vector2(6f, yPos + num4) + fontOffset;
-      float num5 = (float) this.item.ContentLines.Count;
+      Vector2 textPosition = new Vector2(6f, yPos + 60f) + fontOffset;
+      int lineCount = this.item.ContentLines.Count;
       if (this.item.MaxLineCount.HasValue)
       {
-        num5 = (float) Java.Lang.Math.Min(num5, this.item.MaxLineCount.Value);
+        lineCount = Java.Lang.Math.Min(lineCount, this.item.MaxLineCount.Value);
       }
-      for (int lineIndex = 0; lineIndex < num5; ++lineIndex)
+      for (int lineIndex = 0; lineIndex < lineCount; ++lineIndex)
       {
         string contentLine = this.item.ContentLines[lineIndex];
         if (string.IsNullOrEmpty(contentLine))
@@ -447,7 +446,7 @@ namespace RalreNor.Screens.Components
           Vector2 position = new Vector2(2f, 58f);
           Engine.Sprites.Draw(spriteBatch, ref MessageBox.txTopBanner, position, this.alpha);
         }
-        if (lineIndex == (int) num5 - 1 && (double) num5 < (double) this.item.ContentLines.Count)
+        if (lineIndex == lineCount - 1 && lineCount < this.item.ContentLines.Count)
         {
           Engine.Fonts.DrawString_ThreeDots(spriteBatch, this.param, contentLine, textPosition, this.alpha, 0.0f, fontColor, Vector2.One);
         }
@@ -507,7 +506,7 @@ namespace RalreNor.Screens.Components
         Engine.Sprites.Draw(spriteBatch, ref MessageBox.txGray, pos, alpha);
       else if (buttonType == MessageObject.ButtonType.Violet)
         Engine.Sprites.Draw(spriteBatch, ref MessageBox.txViolet, pos, alpha);
-      Rectangle rectangle = Rect.Get(pos.X, pos.Y, (float) (double) 104, 61f);
+      Rectangle rectangle = Rect.Get(pos.X, pos.Y, 104f, 61f);
       Vector2 position = new Vector2(rectangle.X + rectangle.Width / 2f, rectangle.Y + rectangle.Height / 2f + 20f);
       Engine.Fonts.DrawStringCenter(spriteBatch, new FontParam(FontHelper.Type.SmallItem, true), label, position, 1f, 0.0f, Color.White);
     }
@@ -552,13 +551,13 @@ namespace RalreNor.Screens.Components
       {
         var textureUnitHeight = 7;
         var targetWidth = 316;
-        var textureUnitHeight1 = 46;
+        var buttonHeight = 46;
         var dstRect1 = Engine.Sprites.Draw(spriteBatch, ref tx, Rect.Get(pos.X, pos.Y, targetWidth, textureUnitHeight), Rect.Get(0.0f, 0.0f, targetWidth, textureUnitHeight), alpha, 0.0f);
-        var dstRect2 = Engine.Sprites.Draw(spriteBatch, ref tx, Rect.Get(pos.X, pos.Y + textureUnitHeight1 - textureUnitHeight, targetWidth, textureUnitHeight), Rect.Get(0.0f, (float) (61 - textureUnitHeight), targetWidth, textureUnitHeight), alpha, 0.0f);
+        var dstRect2 = Engine.Sprites.Draw(spriteBatch, ref tx, Rect.Get(pos.X, pos.Y + buttonHeight - textureUnitHeight, targetWidth, textureUnitHeight), Rect.Get(0.0f, 61 - textureUnitHeight, targetWidth, textureUnitHeight), alpha, 0.0f);
         Engine.Sprites.LoadCachedTexture(ref tx);
         var middlePartBounds = new Rectangle(dstRect1.X, dstRect1.Y + dstRect1.Height, dstRect1.Width, dstRect2.Y - dstRect1.Y - dstRect1.Height);
         var offset = 3f * Engine.Scale;
-        spriteBatch.Draw(tx, middlePartBounds, new Rectangle?(Rect.Get(0.0f, (float) textureUnitHeight + offset, targetWidth, 2f)), Color.White * alpha);
+        spriteBatch.Draw(tx, middlePartBounds, Rect.Get(0.0f, textureUnitHeight + offset, targetWidth, 2f), Color.White * alpha);
       }
     }
 
