@@ -2,9 +2,11 @@
 // taps, keys and typed commands; contacts and calls that other apps or the radio add go through the providers.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Android.Content;
 using Android.Provider;
 using AndroidStandIn;
@@ -57,9 +59,11 @@ namespace RalreNor.Tests
             return v;
         }
 
-        /// <summary>A contact another app (or a sync) writes into the contacts provider, in one batch.</summary>
-        static void AddContact(string name, string number)
+        /// <summary>A contact another app (or a sync) writes into the contacts provider, in one batch, once the phone rests; the contact
+        /// list shown then takes it in before one leaves the list (its load ending out of sight is not shown when the list comes back).</summary>
+        void AddContact(string name, string number)
         {
+            Rest();
             Resolver.ApplyBatch("com.android.contacts", new List<ContentProviderOperation>
             {
                 ContentProviderOperation.NewInsert(ContactsContract.RawContacts.ContentUri).Build(),
@@ -68,6 +72,25 @@ namespace RalreNor.Tests
                 ContentProviderOperation.NewInsert(ContactsContract.Data.ContentUri).WithValueBackReference("raw_contact_id", 0)
                     .WithValue("mimetype", "vnd.android.cursor.item/phone_v2").WithValue("data1", number).WithValue("data2", 2).Build(),
             });
+            if (Shows(Container.Type.AllContactsList))
+                Assert.True(phone.WaitFor(() => Items().Any(i => i.Title == name)), name + " not listed");
+        }
+
+        /// <summary>Waits until the phone has rested a second: no refresh queued, and the contact list shown neither loading nor holding
+        /// loaded items to show (a load that read the contacts before a change clears the list's reload flags when it ends).</summary>
+        void Rest()
+        {
+            var loading = typeof(MenuScreen).GetField("startedLoadingItems", Private);
+            var loaded = typeof(MenuScreen).GetField("contentLoad", Private);
+            var rest = Stopwatch.StartNew();
+            bool rested = false;
+            Assert.True(phone.WaitFor(() =>
+            {
+                if (ThreadPool.PendingWorkItemCount > 0 || Shows(Container.Type.AllContactsList)
+                    && ((bool)loading.GetValue(Container.SelectedBig) || (bool)loaded.GetValue(Container.SelectedBig)))
+                    rest.Restart();
+                return rested |= rest.ElapsedMilliseconds > 1000;
+            }, 20000), "phone not at rest");
         }
 
         static List<string> Rows(Android.Net.Uri uri, string column, string selection, params string[] args)
